@@ -1,0 +1,46 @@
+using System;
+using System.Windows;
+using evrorio.ui;
+
+namespace evrorio.configuration
+{
+    public partial class AppConfigDialog : Window
+    {
+        //=====================================================================
+        // プロパティ
+        //=====================================================================
+
+        /// <summary>
+        /// ViewModel
+        /// </summary>
+        private AppConigViewModel ViewModel
+        {
+            // Null if DataContext is replaced by something other than AppConigViewModel.
+            get { return this.DataContext as AppConigViewModel; }
+        }
+
+        //=====================================================================
+        // コンストラクタ
+        //=====================================================================
+
+        /// <summary>
+        /// AppConfigDialog クラスのインスタンスを初期化
+        /// </summary>
+        public AppConfigDialog()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// 破棄
+        /// </summary>
+        protected override void OnClosed(EventArgs e)
+        {
+            // Unregisters the view model from ConfigurationChangedMessage so it stops reacting
+            // once the window is closed.
+            ViewModel?.Cleanup();
+
+            base.OnClosed(e);
+        }
+    }
+}

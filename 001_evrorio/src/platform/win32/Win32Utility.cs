@@ -1,0 +1,20 @@
+using System;
+
+namespace evrorio.platform.win32
+{
+    // レガシーなBITを操作する.
+    internal static class Win32Utility
+    {
+        /// <summary>
+        /// メッセージの上位16bitを取得.
+        /// </summary>
+        /// <remarks>元はheaderdefs.h的な何か</remarks>
+        public static int HIWORD(IntPtr ptr) { unchecked { return (ptr.ToInt32() >> 16) & 0xffff; } }
+        
+        /// <summary>
+        /// メッセージの下位16bitを取得.
+        /// </summary>
+        /// <remarks>元はheaderdefs.h的な何か</remarks>
+        public static int LOWWORD(IntPtr ptr) { unchecked { return ptr.ToInt32() & 0xffff; } }
+    }
+}
