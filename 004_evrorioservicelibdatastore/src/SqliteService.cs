@@ -173,7 +173,7 @@ namespace evrorio.servicelib.datastore
             {
                 using (var select = connection.CreateCommand())
                 {
-                    select.Parameters.Add(new SQLiteParameter("@id", DbType.String)).Value = id;
+                    select.Parameters.Add("@id", DbType.String).Value = id;
                     select.CommandText = string.Format("SELECT data FROM {0} WHERE id=@id", table);
                     using (var reader = select.ExecuteReader())
                     {
@@ -198,7 +198,7 @@ namespace evrorio.servicelib.datastore
                     var exists = false;
                     // The @id parameter added here is reused by the UPDATE or INSERT below,
                     // because the same command object is kept.
-                    command.Parameters.Add(new SQLiteParameter("@id", DbType.String)).Value = root.Id;
+                    command.Parameters.Add("@id", DbType.String).Value = root.Id;
                     command.CommandText = string.Format("SELECT id FROM {0} WHERE id=@id", table);
                     using (var reader = command.ExecuteReader())
                     {
@@ -221,7 +221,7 @@ namespace evrorio.servicelib.datastore
 
                         // The @data parameter is only added after the SELECT, since the SELECT
                         // does not use it.
-                        command.Parameters.Add(new SQLiteParameter("@data", DbType.Binary, (int)bufferStream.Length)).Value = bufferStream.ToArray();
+                        command.Parameters.Add("@data", DbType.Binary, (int)bufferStream.Length).Value = bufferStream.ToArray();
                         command.ExecuteNonQuery();
                     }
                 }
@@ -239,7 +239,7 @@ namespace evrorio.servicelib.datastore
             {
                 using (var command = connection.CreateCommand())
                 {
-                    command.Parameters.Add(new SQLiteParameter("@id", DbType.String)).Value = id;
+                    command.Parameters.Add("@id", DbType.String).Value = id;
                     command.CommandText = string.Format("DELETE FROM {0} WHERE id=@id", table);
                     // Deleting an id that does not exist affects no rows and raises no error.
                     command.ExecuteNonQuery();

@@ -76,17 +76,18 @@ namespace evrorio.servicelib.plugin
                         // Fills the [ImportMany] field _plugins on this instance. Every loop below
                         // relies on it being set here.
                         container.ComposeParts(this);
+
+                        // Fetched after composition. It may be null, which is why every log call uses ?.
+                        _logger = ServiceManager.GetInstance<ILoggerService>();
+
+                        // Imported plugins are initialized before the built-in ones. Both get the same
+                        // host. Their lazy values are created here, while the container that makes
+                        // them is still alive; later reads of Value return these instances.
+                        foreach (var plugin in _plugins)
+                        {
+                            plugin.Value.Initialize(host);
+                        }
                     }
-                }
-
-                // Fetched after composition. It may be null, which is why every log call uses ?.
-                _logger = ServiceManager.GetInstance<ILoggerService>();
-
-                // Imported plugins are initialized before the built-in ones. Both get the same
-                // host.
-                foreach (var plugin in _plugins)
-                {
-                    plugin.Value.Initialize(host);
                 }
 
                 _builtinPlugins = new List<IPlugin>()

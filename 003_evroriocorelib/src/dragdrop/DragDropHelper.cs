@@ -1,0 +1,126 @@
+using System.Windows;
+using System.Windows.Input;
+using evrorio.corelib.dragdrop.abstracts;
+
+namespace evrorio.corelib.dragdrop
+{
+    /// <summary>
+    /// Moves a view model by drag and drop: an element with IsDragSource starts a drag of its
+    /// DataContext (an <see cref="IDragable"/>), and an element with IsDropTarget hands what is
+    /// dropped on it to its DataContext (an <see cref="IDropable"/>) of the same DataType.
+    /// </summary>
+    public static class DragDropHelper
+    {
+        public static readonly DependencyProperty IsDragSourceProperty =
+            DependencyProperty.RegisterAttached("IsDragSource", typeof(bool), typeof(DragDropHelper),
+                                                new PropertyMetadata(false, IsDragSource_OnPropertyChanged));
+
+        public static readonly DependencyProperty IsDropTargetProperty =
+            DependencyProperty.RegisterAttached("IsDropTarget", typeof(bool), typeof(DragDropHelper),
+                                                new PropertyMetadata(false, IsDropTarget_OnPropertyChanged));
+
+        private static Point? _dragStart;
+
+        public static bool GetIsDragSource(UIElement element) => (bool)element.GetValue(IsDragSourceProperty);
+
+        public static void SetIsDragSource(UIElement element, bool value) => element.SetValue(IsDragSourceProperty, value);
+
+        public static bool GetIsDropTarget(UIElement element) => (bool)element.GetValue(IsDropTargetProperty);
+
+        public static void SetIsDropTarget(UIElement element, bool value) => element.SetValue(IsDropTargetProperty, value);
+
+        private static void IsDragSource_OnPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            if (d is UIElement element)
+            {
+                element.PreviewMouseLeftButtonDown -= Source_OnPreviewMouseLeftButtonDown;
+                element.PreviewMouseMove -= Source_OnPreviewMouseMove;
+                if ((bool)e.NewValue)
+                {
+                    element.PreviewMouseLeftButtonDown += Source_OnPreviewMouseLeftButtonDown;
+                    element.PreviewMouseMove += Source_OnPreviewMouseMove;
+                }
+            }
+        }
+
+        private static void IsDropTarget_OnPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            if (d is UIElement element)
+            {
+                element.AllowDrop = (bool)e.NewValue;
+                element.DragOver -= Target_OnDragOver;
+                element.Drop -= Target_OnDrop;
+                if ((bool)e.NewValue)
+                {
+                    element.DragOver += Target_OnDragOver;
+                    element.Drop += Target_OnDrop;
+                }
+            }
+        }
+
+        private static void Source_OnPreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            _dragStart = e.GetPosition(null);
+        }
+
+        private static void Source_OnPreviewMouseMove(object sender, MouseEventArgs e)
+        {
+            if (e.LeftButton != MouseButtonState.Pressed || _dragStart == null)
+            {
+                return;
+            }
+
+            // The drag starts once the mouse has moved past the system's drag distance.
+            var delta = _dragStart.Value - e.GetPosition(null);
+            if (System.Math.Abs(delta.X) < SystemParameters.MinimumHorizontalDragDistance &&
+                System.Math.Abs(delta.Y) < SystemParameters.MinimumVerticalDragDistance)
+            {
+                return;
+            }
+
+            _dragStart = null;
+            var element = (FrameworkElement)sender;
+            if (!(element.DataContext is IDragable dragable) || !dragable.IsReady)
+            {
+                return;
+            }
+
+            // Nested containers (tree items) all see the event; only the innermost starts a drag.
+            e.Handled = true;
+            var data = element.DataContext;
+            if (DragDrop.DoDragDrop(element, new DataObject(dragable.DataType.FullName, data), DragDropEffects.Move) == DragDropEffects.Move)
+            {
+                dragable.Remove(data);
+            }
+        }
+
+        private static object FindDropData(object sender, DragEventArgs e, out IDropable dropable)
+        {
+            dropable = (sender as FrameworkElement)?.DataContext as IDropable;
+            if (dropable == null || !dropable.IsReady || !e.Data.GetDataPresent(dropable.DataType.FullName))
+            {
+                return null;
+            }
+
+            var data = e.Data.GetData(dropable.DataType.FullName);
+            return dropable.CanDrop(data) ? data : null;
+        }
+
+        private static void Target_OnDragOver(object sender, DragEventArgs e)
+        {
+            e.Effects = FindDropData(sender, e, out _) != null ? DragDropEffects.Move & e.AllowedEffects : DragDropEffects.None;
+            e.Handled = true;
+        }
+
+        private static void Target_OnDrop(object sender, DragEventArgs e)
+        {
+            var data = FindDropData(sender, e, out var dropable);
+            if (data != null)
+            {
+                dropable.Drop(new DropInfo(data, e.AllowedEffects));
+            }
+
+            e.Handled = true;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace evrorio.baselib
+{
+    public enum LogLevel
+    {
+        Debug,
+        Information,
+        Warning,
+        Error,
+        Critical,
+    }
+}
