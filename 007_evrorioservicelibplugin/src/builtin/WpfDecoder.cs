@@ -134,12 +134,9 @@ namespace evrorio.servicelib.plugin.builtin
                     var limitHeight = limitSize.Height;
                     if (width > limitWidth || height > limitHeight)
                     {
-                        // The longer side decides the scale. For example, 2000x1500 under a
-                        // 1000x1000 limit gives 0.5, so 1000x750. When the sides are equal, the
-                        // width ratio is used.
-                        var scale = width > height ? limitWidth / width :
-                            height > width ? limitHeight / height :
-                            limitWidth / width;
+                        // The smaller of the two ratios fits both sides inside the limit. For
+                        // example, 1900x1200 under a 1920x1080 limit gives 0.9, so 1710x1080.
+                        var scale = Math.Min(limitWidth / width, limitHeight / height);
                         var transformed = new TransformedBitmap(frame0, new ScaleTransform(scale, scale));
                         transformed.Freeze();
 

@@ -408,11 +408,11 @@ namespace evrorio.ui.controls
 			_scaleTransform.ScaleX = ZoomFactor;
 			_scaleTransform.ScaleY = ZoomFactor;
 
-			bool zoomIn = Zoom > MinZoom;
+			bool zoomIn = Zoom < MaxZoom;
 			if (zoomIn != CanZoomIn)
 				SetValue(CanZoomInPropertyKey, zoomIn);
 
-			bool zoomOut = Zoom < MaxZoom;
+			bool zoomOut = Zoom > MinZoom;
 			if (zoomOut != CanZoomOut)
 				SetValue(CanZoomOutPropertyKey, zoomOut);
 

@@ -60,6 +60,7 @@ namespace evrorio.workspace.controller {
 		/// plus a step of 2 gives 11, which becomes 9 under DoNothing and 0 under Repeat.
 		/// </summary>
 		private async Task NavigateToAsync(int newIndex) {
+			var oldArchive = _target.Archive;
 			if(newIndex < 0) {
 				switch(AppConfig.Current.System.ExplorerNavigationMode) {
 				case ExplorerNavigationMode.DoNothing:
@@ -104,8 +105,9 @@ namespace evrorio.workspace.controller {
 					break;
 				}
 			}
-			// An unchanged index skips the reload, for example Home while already on item 0.
-			if(_target.CurrentItemIndex == newIndex) {
+			// An unchanged index in the same archive skips the reload, for example Home while
+			// already on item 0; after a move to another archive item 0 is always loaded.
+			if(_target.CurrentItemIndex == newIndex && _target.Archive == oldArchive) {
 				return;
 			}
 			_target.CurrentItemIndex = newIndex;
