@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using GalaSoft.MvvmLight.Ioc;
 using evrorio.baselib.abstracts;
 using evrorio.annotations;
@@ -317,7 +317,7 @@ namespace evrorio
             root.Loaded += (sender, args) =>
             {
                 // 前回終了時の状態を復元
-                if (root.DataContext != null && AppConfig.Current.System.IsRestoreLastLayoutAutomatically)
+                if (root.DataContext != null && (_isLayoutRestore || AppConfig.Current.System.IsRestoreLastLayoutAutomatically))
                 {
                     vm.LoadAutoLayout();
                 }

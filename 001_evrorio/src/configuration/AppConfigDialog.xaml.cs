@@ -32,6 +32,15 @@ namespace evrorio.configuration
         }
 
         /// <summary>
+        /// OK closes the dialog. Click comes before the button's command, so OkCommand still
+        /// applies the settings once the dialog has closed. Cancel closes it through IsCancel.
+        /// </summary>
+        private void OkButton_OnClick(object sender, RoutedEventArgs e)
+        {
+            DialogResult = true;
+        }
+
+        /// <summary>
         /// 破棄
         /// </summary>
         protected override void OnClosed(EventArgs e)

@@ -26,7 +26,6 @@ namespace evrorio.workspace
 	using workspace.archive;
 	using workspace.bookmark;
 	using workspace.explorer;
-	using workspace.explorer.abstracts;
 
 	public sealed class ArchiveViewModel : ViewModelBase, IDragable, IDropable
 	{

@@ -34,11 +34,11 @@ namespace evrorio.corelib.dragdrop
             if (d is UIElement element)
             {
                 element.PreviewMouseLeftButtonDown -= Source_OnPreviewMouseLeftButtonDown;
-                element.PreviewMouseMove -= Source_OnPreviewMouseMove;
+                element.MouseMove -= Source_OnMouseMove;
                 if ((bool)e.NewValue)
                 {
                     element.PreviewMouseLeftButtonDown += Source_OnPreviewMouseLeftButtonDown;
-                    element.PreviewMouseMove += Source_OnPreviewMouseMove;
+                    element.MouseMove += Source_OnMouseMove;
                 }
             }
         }
@@ -48,12 +48,14 @@ namespace evrorio.corelib.dragdrop
             if (d is UIElement element)
             {
                 element.AllowDrop = (bool)e.NewValue;
-                element.DragOver -= Target_OnDragOver;
-                element.Drop -= Target_OnDrop;
+                element.RemoveHandler(UIElement.DragOverEvent, (DragEventHandler)Target_OnDragOver);
+                element.RemoveHandler(UIElement.DropEvent, (DragEventHandler)Target_OnDrop);
                 if ((bool)e.NewValue)
                 {
-                    element.DragOver += Target_OnDragOver;
-                    element.Drop += Target_OnDrop;
+                    // Handled events too: a file drop area around the target (FileDropBehavior)
+                    // marks every drag as handled on its way down.
+                    element.AddHandler(UIElement.DragOverEvent, (DragEventHandler)Target_OnDragOver, true);
+                    element.AddHandler(UIElement.DropEvent, (DragEventHandler)Target_OnDrop, true);
                 }
             }
         }
@@ -63,7 +65,7 @@ namespace evrorio.corelib.dragdrop
             _dragStart = e.GetPosition(null);
         }
 
-        private static void Source_OnPreviewMouseMove(object sender, MouseEventArgs e)
+        private static void Source_OnMouseMove(object sender, MouseEventArgs e)
         {
             if (e.LeftButton != MouseButtonState.Pressed || _dragStart == null)
             {
@@ -85,7 +87,7 @@ namespace evrorio.corelib.dragdrop
                 return;
             }
 
-            // Nested containers (tree items) all see the event; only the innermost starts a drag.
+            // The move bubbles up from the innermost source, which alone starts a drag.
             e.Handled = true;
             var data = element.DataContext;
             if (DragDrop.DoDragDrop(element, new DataObject(dragable.DataType.FullName, data), DragDropEffects.Move) == DragDropEffects.Move)

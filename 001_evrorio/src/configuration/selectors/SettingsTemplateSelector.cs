@@ -36,8 +36,8 @@ namespace evrorio.configuration.selectors
         {
             if (item is SystemSettingsViewModel)
             {
-                // Returns the property as set, which is null when the XAML leaves SystemTemplate
-                // unset.
+                // Returns the property as set: AppConfigDialog.xaml sets it to a
+                // SystemSettingsView.
                 return SystemTemplate;
             }
 

@@ -297,6 +297,12 @@ namespace evrorio.configuration.settings
 				IsAnimationEnabled = this.IsAnimationEnabled ,
 			};
 		}
+
+        /// <summary>
+        /// すべての設定値を複製した <see cref="PictureSettings" /> を作成します。
+        /// </summary>
+        /// <returns>複製</returns>
+        public PictureSettings Clone() => (PictureSettings)this.MemberwiseClone();
 		
     }
 

@@ -135,6 +135,12 @@ namespace evrorio.configuration.settings
 				IsGridVisible = this.IsGridVisible ,
 			};
 		}
+
+        /// <summary>
+        /// すべての設定値を複製した <see cref="SystemSettings" /> を作成します。
+        /// </summary>
+        /// <returns>複製</returns>
+        public SystemSettings Clone() => (SystemSettings)this.MemberwiseClone();
 		
     }
 }

@@ -286,7 +286,7 @@ namespace evrorio.workspace.abstracts {
             /* Virtual */
         }
 
-        public void Setup(ArchiveViewModel archive, int selectedItemIndex) {
+        public void Setup(ArchiveViewModel archive, int selectedItemIndex = 0) {
             Archive          = archive;
             // The archive is set before the index so CurrentItem and the title resolve against the
             // new items.

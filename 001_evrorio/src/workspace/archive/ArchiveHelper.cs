@@ -93,7 +93,7 @@ namespace evrorio.workspace.archive {
         /// <param name="token"></param>
         /// <returns>アイテムのバイトデータ</returns>
         [NotNull]
-        public static async Task<byte[]> LoadItemDataAsync([NotNull] ArchiveItemViewModel item, [NotNull] CancellationToken token) {
+        public static async Task<byte[]> LoadItemDataAsync([NotNull] ArchiveItemViewModel item, [NotNull] CancellationToken token = default) {
             // 画像キャッシュ
             var memoryCache = ServiceManager.GetInstance<MemoryCacheService>();
             // The cache key is the item's location, so the same item read through another document
@@ -139,7 +139,7 @@ namespace evrorio.workspace.archive {
         /// <param name="token"></param>
         /// <returns>キャンバスの画像</returns>
         [NotNull]
-        public static Task<BitmapSource> DecodePictureAsThumbnailAsync([NotNull] ArchiveItemViewModel item, [NotNull] byte[] data, int thumbnailSize, [NotNull] CancellationToken token) {
+        public static Task<BitmapSource> DecodePictureAsThumbnailAsync([NotNull] ArchiveItemViewModel item, [NotNull] byte[] data, int thumbnailSize, [NotNull] CancellationToken token = default) {
             // The decoder is chosen by the item's own suffix, not the containing archive's.
             var plugin = ServiceManager.GetInstance<IPluginService>()
                                        ?.FindPictureDecodePlugin(item.Model.Suffix, true);

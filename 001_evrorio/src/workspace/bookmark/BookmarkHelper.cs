@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using evrorio.annotations;
@@ -146,6 +147,26 @@ namespace evrorio.workspace.bookmark
 			{
 				await SearchAsync(filter, node, result, token);
 			}
+		}
+
+		/// <summary>
+		/// Matches a node whose name, or with tags enabled one of its tags, contains the text; with
+		/// regex enabled the text is a pattern, and an invalid one throws ArgumentException. A
+		/// blank text matches nothing.
+		/// </summary>
+		[NotNull]
+		public static Func<BookmarkNodeViewModel, bool> MakeSearchFilter([CanBeNull] string text, bool isRegexEnabled, bool isTagEnabled, bool isCaseSensitive)
+		{
+			if (string.IsNullOrWhiteSpace(text))
+				return node => false;
+
+			Func<string, bool> match;
+			if (isRegexEnabled)
+				match = new Regex(text, isCaseSensitive ? RegexOptions.None : RegexOptions.IgnoreCase).IsMatch;
+			else
+				match = x => x.IndexOf(text, isCaseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase) != -1;
+
+			return node => match(node.Name) || (isTagEnabled && node.Tags.Any(x => match(x.Name)));
 		}
 
 		[NotNull]

@@ -8,7 +8,7 @@ namespace evrorio.workspace.bookmark
 	{
 		#region Constructors
 	
-		public BookmarkItemComparer(IReadOnlyCollection<SortDescription> descriptions)
+		public BookmarkItemComparer(params SortDescription[] descriptions)
 			: base(descriptions)
 		{
 		}

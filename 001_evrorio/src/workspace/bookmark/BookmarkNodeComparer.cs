@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using evrorio.workspace.bookmark.abstracts;
-using evrorio.workspace.explorer.FileManager;
+using evrorio.FileManager;
 
 namespace evrorio.workspace.bookmark
 {
@@ -19,7 +19,7 @@ namespace evrorio.workspace.bookmark
 		private readonly NaturalStringComparer _nameComparer = new NaturalStringComparer();
 		protected NaturalStringComparer NameComparer => _nameComparer;
 
-		public BookmarkNodeComparer(IReadOnlyCollection<SortDescription> descriptions)
+		public BookmarkNodeComparer(params SortDescription[] descriptions)
 		{
 			_descriptions = descriptions;
 		}

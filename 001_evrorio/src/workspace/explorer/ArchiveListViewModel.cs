@@ -17,6 +17,8 @@ namespace evrorio.workspace.explorer
         private ArchiveViewModel _archive;
         private ArchiveViewModel _selectedSubarchive;
 
+        public const string ArchiveProperty = nameof(Archive);
+
         public ArchiveViewModel Archive
         {
             get { return _archive; }

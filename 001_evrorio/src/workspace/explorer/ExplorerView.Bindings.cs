@@ -8,7 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 
-using FileManager;
+using evrorio.FileManager;
 
 using evrorio.annotations;
 

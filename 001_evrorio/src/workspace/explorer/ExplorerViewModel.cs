@@ -15,8 +15,8 @@ using Microsoft.VisualBasic.FileIO;
 using evrorio.annotations;
 using evrorio.configuration;
 using evrorio.corelib.service;
-using evrorio.logging;
 using evrorio.workspace.abstracts;
+using evrorio.workspace.commands;
 using evrorio.workspace.dock.abstracts;
 
 namespace evrorio.workspace.explorer

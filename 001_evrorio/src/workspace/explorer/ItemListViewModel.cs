@@ -13,7 +13,6 @@ using ProtoBuf;
 using System.ComponentModel;
 using System.Threading;
 using System.Threading.Tasks;
-using evrorio.workspace.views;
 
 namespace evrorio.workspace.explorer
 {

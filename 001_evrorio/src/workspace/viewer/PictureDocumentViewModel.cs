@@ -13,7 +13,6 @@ using System.Windows.Media.Imaging;
 using evrorio.annotations;
 using evrorio.baselib;
 using evrorio.baselib.abstracts;
-using evrorio.baselib.localization;
 using evrorio.configuration;
 using evrorio.configuration.settings;
 using evrorio.corelib.asyncex.command;
@@ -725,11 +724,11 @@ namespace evrorio.workspace.viewer
             // 声明元数据
             PictureDecodeMetadata metadata = null;
             // 找到图片缓存
-            var pictureCache = cacheService?.Find(item.Model.MakeLocation(), ref metadata);
+            var pictureCache = cacheService?.Find(item.Model.MakeLocation(), out metadata);
 
             // 声明解码后的图片
             var decodedPicture = pictureCache;
-            // On a cache hit, Find has already filled metadata through ref, so decoding is
+            // On a cache hit, Find has already filled metadata through out, so decoding is
             // skipped.
             if (decodedPicture == null)
             {

@@ -15,13 +15,11 @@ using evrorio.configuration.messages;
 using evrorio.configuration.settings;
 using evrorio.servicelib.caching;
 using evrorio.ui.controls;
-using evrorio.utilities;
 using evrorio.workspace.abstracts;
 using evrorio.workspace.layout;
 using evrorio.corelib;
 using evrorio.corelib.service;
 using evrorio.corelib.service.caching.abstracts;
-using evrorio.configuration.languages;
 
 #endregion
 

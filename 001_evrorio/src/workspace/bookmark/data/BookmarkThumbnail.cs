@@ -5,7 +5,6 @@ using System.Windows.Media.Imaging;
 using evrorio.corelib.service;
 using evrorio.corelib.service.plugin.abstracts;
 using evrorio.workspace.archive;
-using evrorio.workspace.archive.abstracts;
 
 namespace evrorio.workspace.bookmark.data
 {

@@ -40,5 +40,37 @@ namespace evrorio.workspace.bookmark.messages
 				Error = error;
 			}
 		}
+
+		/// <summary>
+		/// Asks the view for its column and sort settings; the view answers through Execute.
+		/// </summary>
+		public sealed class GetViewSettings
+		{
+			private readonly System.Action<BookmarkViewSettings> _callback;
+
+			public GetViewSettings([NotNull] System.Action<BookmarkViewSettings> callback)
+			{
+				_callback = callback;
+			}
+
+			public void Execute([NotNull] BookmarkViewSettings viewSettings)
+			{
+				_callback(viewSettings);
+			}
+		}
+
+		/// <summary>
+		/// Sent after stored settings have been applied to the bookmark, so the view can restore
+		/// its own part of them.
+		/// </summary>
+		public sealed class SettingsLoaded
+		{
+			[NotNull] public BookmarkSettings Settings { get; }
+
+			public SettingsLoaded([NotNull] BookmarkSettings settings)
+			{
+				Settings = settings;
+			}
+		}
 	}
 }

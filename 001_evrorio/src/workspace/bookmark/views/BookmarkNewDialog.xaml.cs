@@ -18,7 +18,7 @@ namespace evrorio.workspace.bookmark.views
         /// <param name="itemSource">Item source.</param>
         /// <param name="name">Name.</param>
         /// <param name="thumbnail">Thumbnail.</param>
-        /// <returns><see langword="null" /> if the user aborted the dialog. Otherwise, <see langword="true" />.</returns>
+        /// <returns><see langword="true" /> after OK, <see langword="false" /> after Cancel.</returns>
         [CanBeNull]
         public static bool? ShowDialog(
             [NotNull] BookmarkViewModel bookmark,
@@ -98,6 +98,16 @@ namespace evrorio.workspace.bookmark.views
         /// <inheritdoc />
         protected override void OnPropertyChanged(System.Windows.DependencyPropertyChangedEventArgs e)
         {
+            // The view model's Ok and Cancel set its DialogResult, which closes this window.
+            if (e.Property == DataContextProperty && ViewModel != null)
+            {
+                ViewModel.PropertyChanged += (sender, args) =>
+                {
+                    if (args.PropertyName == nameof(BookmarkNewDialogViewModel.DialogResult))
+                        DialogResult = ViewModel.DialogResult;
+                };
+            }
+
             base.OnPropertyChanged(e);
         }
     }

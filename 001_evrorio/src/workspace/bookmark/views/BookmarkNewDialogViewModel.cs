@@ -96,6 +96,18 @@ namespace evrorio.workspace.bookmark.views
         }
 
 
+        private bool? _dialogResult;
+
+
+        /// <summary>
+        ///     True after Ok, false after Cancel; the dialog closes itself with this result.
+        /// </summary>
+        public bool? DialogResult {
+            get => _dialogResult;
+            private set => Set(ref _dialogResult, value);
+        }
+
+
         /// <summary>
         ///     Item source file.
         /// </summary>
@@ -191,6 +203,7 @@ namespace evrorio.workspace.bookmark.views
 
             // Clearing the list commits the new folders, so a later Cancel leaves them in place.
             _addedFolders.Clear();
+            DialogResult = true;
         }
 
 
@@ -208,6 +221,7 @@ namespace evrorio.workspace.bookmark.views
             }
 
             _addedFolders.Clear();
+            DialogResult = false;
         }
     }
 }
