@@ -37,6 +37,34 @@ namespace evrorio.tests
         }
 
         [Fact]
+        public async Task TheShippedJapaneseTextsHoldEveryIdTheProgramLooksUp()
+        {
+            // The build copies the texts next to the exe, and from there next to the tests.
+            var manager = await LocalizationManager.CreateAsync(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "assets", "localizations"));
+            var ids = new[]
+            {
+                "AppConfig.TabItems.System", "AppConfig.TabItems.Picture",
+                "Explorer.Name", "ArchiveList.Name", "ItemList.Name", "Bookmark.Name", "CacheMonitor.Name",
+                "Explorer.Command.OpenAsExplorer", "Workspace.OpenFileDialog",
+                "ArchiveList.Group.Drive", "ArchiveList.Group.Folder", "ArchiveList.Group.File",
+                "DialogMessage.ItemNotFound", "DialogMessage.SaveSucceeded", "DialogMessage.SaveFailed",
+                "DialogMessage.LoadCompleted", "DialogMessage.ArchiveMoveFailed", "DialogMessage.ArchiveDeleteFailed",
+                "DialogMessage.CanNotMoveToBack", "DialogMessage.CanNotMoveToNext",
+                "Bookmark.Validation.Name.Length", "Bookmark.Validation.Name.InvalidChar",
+                "Bookmark.Validation.Name.AlreadyExists", "BookmarkNewDialog.Validation.SelectedFolder.Required",
+                "NewLayoutDialog.Validation.InvalidNameLength",
+            };
+
+            foreach (var id in ids)
+            {
+                var text = manager.FindString(id, "ja-JP");
+                Assert.True(text != null, id);
+                Assert.False(string.IsNullOrWhiteSpace(text.Text), id);
+                Assert.False(string.IsNullOrWhiteSpace(text.ToolTip), id);
+            }
+        }
+
+        [Fact]
         public async Task MissingIdsAndCulturesGiveNull()
         {
             var manager = await LocalizationManager.CreateAsync(_folder);
