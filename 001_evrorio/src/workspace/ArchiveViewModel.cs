@@ -110,6 +110,9 @@ namespace evrorio.workspace
 				if (result && this._isExpanded && this.Children.Result == _DummyChildren)
 				{
 					this._children = new NotifyTaskCompletion<ArchiveChildren>(this.UpdateChildrenAsync);
+					// Sent once the load has completed, so that the item list's sort sees the items;
+					// the load completes on the UI thread, where the notice then goes out at once.
+					this._children.TaskCompletion.ContinueWith(_ => DispatcherHelper.CheckBeginInvokeOnUI(this.NotifyChildrenUpdated), TaskContinuationOptions.ExecuteSynchronously);
 				}
 			}
 		}

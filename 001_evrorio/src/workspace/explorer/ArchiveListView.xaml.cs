@@ -200,6 +200,9 @@ namespace evrorio.workspace.explorer {
         void ViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e) {
             switch (e.PropertyName) {
                 case ArchiveListViewModel.ArchiveProperty:
+                    // The view source's binding hears the change after this handler and then makes a
+                    // new view, so the grouping is set once it has.
+                    Dispatcher.BeginInvoke(new Action(UpdateGroup));
                     break;
             }
         }
