@@ -48,14 +48,15 @@ namespace evrorio.corelib.dragdrop
             if (d is UIElement element)
             {
                 element.AllowDrop = (bool)e.NewValue;
-                element.RemoveHandler(UIElement.DragOverEvent, (DragEventHandler)Target_OnDragOver);
-                element.RemoveHandler(UIElement.DropEvent, (DragEventHandler)Target_OnDrop);
+                element.RemoveHandler(UIElement.PreviewDragOverEvent, (DragEventHandler)Target_OnDragOver);
+                element.RemoveHandler(UIElement.PreviewDropEvent, (DragEventHandler)Target_OnDrop);
                 if ((bool)e.NewValue)
                 {
-                    // Handled events too: a file drop area around the target (FileDropBehavior)
-                    // marks every drag as handled on its way down.
-                    element.AddHandler(UIElement.DragOverEvent, (DragEventHandler)Target_OnDragOver, true);
-                    element.AddHandler(UIElement.DropEvent, (DragEventHandler)Target_OnDrop, true);
+                    // The tunnelling events, handled ones too: a file drop area around the target
+                    // (FileDropBehavior) marks every preview handled, so the bubbling events are
+                    // never raised; the target's handler runs after the outer one's.
+                    element.AddHandler(UIElement.PreviewDragOverEvent, (DragEventHandler)Target_OnDragOver, true);
+                    element.AddHandler(UIElement.PreviewDropEvent, (DragEventHandler)Target_OnDrop, true);
                 }
             }
         }
@@ -96,33 +97,49 @@ namespace evrorio.corelib.dragdrop
             }
         }
 
-        private static object FindDropData(object sender, DragEventArgs e, out IDropable dropable)
+        /// <summary>
+        /// False when the drag carries no data of the target's type, such as files from outside,
+        /// which are left to the handlers around it.
+        /// </summary>
+        private static bool FindDropData(object sender, DragEventArgs e, out IDropable dropable, out object data)
         {
+            data = null;
             dropable = (sender as FrameworkElement)?.DataContext as IDropable;
-            if (dropable == null || !dropable.IsReady || !e.Data.GetDataPresent(dropable.DataType.FullName))
+            if (dropable == null || !e.Data.GetDataPresent(dropable.DataType.FullName))
             {
-                return null;
+                return false;
             }
 
-            var data = e.Data.GetData(dropable.DataType.FullName);
-            return dropable.CanDrop(data) ? data : null;
+            // A node is never dropped onto itself.
+            var dropped = e.Data.GetData(dropable.DataType.FullName);
+            if (dropable.IsReady && !ReferenceEquals(dropped, dropable) && dropable.CanDrop(dropped))
+            {
+                data = dropped;
+            }
+
+            return true;
         }
 
         private static void Target_OnDragOver(object sender, DragEventArgs e)
         {
-            e.Effects = FindDropData(sender, e, out _) != null ? DragDropEffects.Move & e.AllowedEffects : DragDropEffects.None;
-            e.Handled = true;
+            if (FindDropData(sender, e, out _, out var data))
+            {
+                e.Effects = data != null ? DragDropEffects.Move & e.AllowedEffects : DragDropEffects.None;
+                e.Handled = true;
+            }
         }
 
         private static void Target_OnDrop(object sender, DragEventArgs e)
         {
-            var data = FindDropData(sender, e, out var dropable);
-            if (data != null)
+            if (FindDropData(sender, e, out var dropable, out var data))
             {
-                dropable.Drop(new DropInfo(data, e.AllowedEffects));
-            }
+                if (data != null)
+                {
+                    dropable.Drop(new DropInfo(data, e.AllowedEffects));
+                }
 
-            e.Handled = true;
+                e.Handled = true;
+            }
         }
     }
 }
