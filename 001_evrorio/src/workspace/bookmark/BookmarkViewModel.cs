@@ -65,6 +65,12 @@ namespace evrorio.workspace.bookmark
 		[NotNull]
 		public NotifyTaskCompletion<object> Deserialization { get; }
 
+		/// <summary>
+		/// The settings the store held at start, for a view created after they were loaded.
+		/// </summary>
+		[CanBeNull]
+		public BookmarkSettings LoadedSettings { get; set; }
+
 		[CanBeNull]
 		public BookmarkNodeViewModel SelectedNode
 		{

@@ -25,10 +25,11 @@ namespace evrorio.workspace.bookmark.data
                 IsSearchCaseSensitive = bookmark.IsSearchCaseSensitive,
                 IsDetailExpanded = bookmark.IsDetailExpanded,
                 Datas = BuildData(bookmark).ToArray(),
+                ViewSettings = bookmark.LoadedSettings?.ViewSettings,
             };
 
             // The view fills in its own column and sort settings through the callback before the
-            // settings are stored.
+            // settings are stored; with no view, the loaded ones are kept.
             Messenger.Default.Send<BookmarkMessages.GetViewSettings>(
                 new BookmarkMessages.GetViewSettings(viewSettings => settings.ViewSettings = viewSettings),
                 BookmarkTokens.View);
@@ -92,6 +93,7 @@ namespace evrorio.workspace.bookmark.data
             bookmark.IsSearchCaseSensitive = settings.IsSearchCaseSensitive;
             bookmark.IsSearchTagEnabled = settings.IsSearchTagEnabled;
             bookmark.IsDetailExpanded = settings.IsDetailExpanded;
+            bookmark.LoadedSettings = settings;
             // Search flags and the root are applied only after the whole tree was built, so a
             // failed load leaves the current state unchanged.
             bookmark.SetRoot(root);
@@ -130,6 +132,7 @@ namespace evrorio.workspace.bookmark.data
                     {
                         var folder = new BookmarkFolderViewModel(GetName(data), null)
                         {
+                            TagText = data.TagText,
                             IsExpanded = data.IsExpanded,
                         };
                         lookup[data.Location] = folder;

@@ -216,6 +216,10 @@ namespace evrorio.workspace.bookmark.views
                 ViewModel.PropertyChanged += ViewModel_OnPropertyChanged;
 
                 RegisterMessages();
+                // A view made after the load missed SettingsLoaded.
+                if (ViewModel.LoadedSettings != null) {
+                    MessageHandler(new messages.BookmarkMessages.SettingsLoaded(ViewModel.LoadedSettings));
+                }
             }
 
             base.OnPropertyChanged(e);
