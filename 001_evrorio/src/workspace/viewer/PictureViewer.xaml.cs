@@ -77,12 +77,14 @@ namespace evrorio.workspace.viewer {
         }
 
         /// <summary>
-        /// Frees cached image data for an archive only once no document references it any more; a
-        /// null archive is ignored. The same location keys are released from both caches.
+        /// Frees cached image data for an archive only once no other document references it; a
+        /// null archive is ignored. While this document closes it still holds the archive and is
+        /// counted, so it is left out of the count. The same location keys are released from both
+        /// caches.
         /// </summary>
         private void OptimizeCache(ArchiveViewModel archive) {
             if (archive == null||
-                ViewModel.GetArchiveReferencedDocumentCount(archive) != 0)
+                ViewModel.GetArchiveReferencedDocumentCount(archive) - (ViewModel.Archive == archive ? 1 : 0) != 0)
                 return;
 
             var paths = archive.Items.Select(x => x.Model.MakeLocation()).ToArray();
