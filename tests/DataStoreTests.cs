@@ -1,8 +1,13 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Data.SQLite;
 using System.Threading.Tasks;
+using evrorio.corelib.service;
+using evrorio.corelib.service.abstracts;
 using evrorio.corelib.service.datastore.abstracts;
+using evrorio.corelib.service.logging.abstracts;
+using evrorio.servicelib.logging;
 using evrorio.corelib.service.datastore.attributes;
 using evrorio.servicelib.datastore;
 using ProtoBuf;
@@ -93,6 +98,35 @@ namespace evrorio.tests
             store.Delete<Note>("missing");
 
             Assert.Equal(new[] { "c" }, store.FindAll<Note>().Select(x => x.Id));
+        }
+
+        [Fact]
+        public async Task AnUnreadableRowLoadsNullAndIsLogged()
+        {
+            var log = _folder + ".log";
+            var logger = await LoggerService.CreateAsync(new LogSettings(true, log, true, false));
+            ServiceManager.Register<ILoggerService>(logger);
+            try
+            {
+                var store = await SqliteService.CreateAsync(new DataStoreSettings(_folder));
+                store.Store(new Note("a", "1"));
+                using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(_folder, "test")))
+                using (var command = connection.CreateCommand())
+                {
+                    connection.Open();
+                    command.CommandText = "UPDATE notes SET data=x'ffffffff'";
+                    command.ExecuteNonQuery();
+                }
+
+                Assert.Null(store.Load<Note>("a"));
+                ((IService)logger).Shutdown(0);
+                Assert.Contains("###Error###", File.ReadAllText(log));
+            }
+            finally
+            {
+                ServiceManager.Register<ILoggerService>(null);
+                File.Delete(log);
+            }
         }
     }
 }

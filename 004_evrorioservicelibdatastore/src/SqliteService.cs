@@ -83,7 +83,7 @@ namespace evrorio.servicelib.datastore
             {
                 connection.Open();
 
-                // Any failure in table creation or the action is swallowed, so callers see an
+                // Any failure in table creation or the action is logged, and callers see an
                 // empty list, a default value, or nothing stored, rather than an exception.
                 try
                 {
@@ -96,8 +96,9 @@ namespace evrorio.servicelib.datastore
 
                     action(connection, dataStoreAttribute.Table);
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    _logger?.LogError(e.Message);
                 }
             }
         }
@@ -211,7 +212,7 @@ namespace evrorio.servicelib.datastore
                     }
                     else
                     {
-                        command.CommandText = string.Format("INSERT INTO {0} (id,data) VALUES (@id,@data)", table);
+                        command.CommandText = string.Format("INSERT OR REPLACE INTO {0} (id,data) VALUES (@id,@data)", table);
                     }
 
                     using (var bufferStream = new MemoryStream())

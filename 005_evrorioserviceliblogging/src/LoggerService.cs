@@ -142,9 +142,9 @@ namespace evrorio.servicelib.logging
                         outputter();
                 }
 
-                // Leftover entries are drained only when a file is open; with trace-only output,
-                // entries still queued at quit are dropped.
-                if ( _writer != null )
+                // Leftover entries are drained to the file or the trace, so the last messages,
+                // the shutdown one among them, are kept.
+                if ( _writer != null || _settings.IsUseTrace )
                 {
                     while ( _queue.Count > 0 )
                         outputter();

@@ -126,14 +126,15 @@ namespace evrorio.corelib.asyncex
         {
             try
             {
-                // The factory is called inside the try, so an exception it throws is swallowed
-                // along with any from the awaited task.
+                // The factory is called inside the try; an exception it throws is kept in a faulted
+                // task, so Task is never null and the error can be read like one from the task.
                 this.Task = factory();
 
                 await this.Task;
             }
-            catch
+            catch (Exception ex)
             {
+                this.Task ??= System.Threading.Tasks.Task.FromException<TResult>(ex);
             }
 
             // Notices go out only after the task has finished, and only for the properties
