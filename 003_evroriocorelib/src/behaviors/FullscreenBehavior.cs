@@ -41,7 +41,7 @@ namespace evrorio.corelib.behaviors
         private void IsFullscreen_OnPropertyChanged(DependencyPropertyChangedEventArgs e)
         {
             var w = AssociatedObject as Window;
-            if (w == null)
+            if (w == null && AssociatedObject != null)
             {
                 w = Window.GetWindow(AssociatedObject);
             }
@@ -81,10 +81,10 @@ namespace evrorio.corelib.behaviors
                 w.Height = SystemParameters.VirtualScreenHeight;
 
             }
-            else
+            else if (_lastWindowInfo != null)
             {
-                // Restoring relies on a snapshot taken when full screen was entered; the property
-                // must be set true before it is set false.
+                // Restoring relies on a snapshot taken when full screen was entered; without one
+                // there is nothing to restore.
                 w.Topmost = _lastWindowInfo.IsTopmost;
                 w.WindowState = _lastWindowInfo.State;
                 w.WindowStyle = _lastWindowInfo.Style;

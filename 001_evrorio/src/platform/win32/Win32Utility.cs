@@ -9,12 +9,12 @@ namespace evrorio.platform.win32
         /// メッセージの上位16bitを取得.
         /// </summary>
         /// <remarks>元はheaderdefs.h的な何か</remarks>
-        public static int HIWORD(IntPtr ptr) { unchecked { return (ptr.ToInt32() >> 16) & 0xffff; } }
+        public static int HIWORD(IntPtr ptr) { unchecked { return ((int)ptr.ToInt64() >> 16) & 0xffff; } }
         
         /// <summary>
         /// メッセージの下位16bitを取得.
         /// </summary>
         /// <remarks>元はheaderdefs.h的な何か</remarks>
-        public static int LOWWORD(IntPtr ptr) { unchecked { return ptr.ToInt32() & 0xffff; } }
+        public static int LOWWORD(IntPtr ptr) { unchecked { return (int)ptr.ToInt64() & 0xffff; } }
     }
 }

@@ -279,12 +279,12 @@ namespace evrorio.ui.controls {
     }
 
     /// <summary>
-    /// Does nothing until the control is initialised, since PART_Body is only set once the template
-    /// is applied.
+    /// Does nothing until the template is applied, since PART_Body is only set then, and nothing
+    /// while the ring is inactive.
     /// </summary>
     private void UpdateItems()
     {
-      if ( !IsInitialized )
+      if ( !IsInitialized || PART_Body == null || !IsActive )
         return;
       Clear();
       for ( var i = 0; i < Items; i++ )
@@ -343,7 +343,7 @@ namespace evrorio.ui.controls {
 
     private void UpdateStoryboard()
     {
-      if ( !IsInitialized ) return;
+      if ( !IsInitialized || PART_Body == null ) return;
       var delay = 0;
       // Every child of PART_Body is cast to Ellipse, so the body must hold only the ellipses built
       // by UpdateItems.
@@ -378,7 +378,7 @@ namespace evrorio.ui.controls {
 
     private void Clear()
     {
-      if ( !IsInitialized ) return;
+      if ( !IsInitialized || PART_Body == null ) return;
       PART_Body.Children.Clear();
     }
 

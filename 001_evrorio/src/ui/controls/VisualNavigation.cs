@@ -146,10 +146,10 @@ namespace evrorio.ui.controls {
       var actualHeightRatio = normalVisualActualHeight / e.ExtentHeight;
       var viewportActualLeft = mágicX + ( e.HorizontalOffset * actualWidthRatio );
       var viewportActualTop = mágicY + ( e.VerticalOffset * actualHeightRatio );
-      // A zero extent makes the ratio infinite; the position then falls back to 0.
-      if ( double.IsInfinity( viewportActualLeft ) )
+      // A zero extent makes the ratio infinite or NaN; the position then falls back to 0.
+      if ( double.IsInfinity( viewportActualLeft ) || double.IsNaN( viewportActualLeft ) )
         viewportActualLeft = 0;
-      if ( double.IsInfinity( viewportActualTop ) )
+      if ( double.IsInfinity( viewportActualTop ) || double.IsNaN( viewportActualTop ) )
         viewportActualTop = 0;
       // The viewport never gets larger than the preview area, even when the visible area exceeds
       // the content.
@@ -192,17 +192,18 @@ namespace evrorio.ui.controls {
     }
 
     /// <summary>
-    /// Turns a drag distance in the preview into a content offset by scaling with extent over
-    /// target size.
+    /// Turns a drag distance in the preview into a content offset by scaling with the longer extent
+    /// over target size, since the preview fits the longer extent to the target.
     /// </summary>
     private void PART_Viewport_OnDragDelta( object sender,
       DragDeltaEventArgs e )
     {
+      var extent = Math.Max( SourceScrollOwner.ExtentWidth, SourceScrollOwner.ExtentHeight );
       SourceScrollOwner.ScrollToHorizontalOffset(
-        SourceScrollOwner.HorizontalOffset + e.HorizontalChange * SourceScrollOwner.ExtentWidth
+        SourceScrollOwner.HorizontalOffset + e.HorizontalChange * extent
           / PART_Target.ActualWidth );
       SourceScrollOwner.ScrollToVerticalOffset(
-        SourceScrollOwner.VerticalOffset + e.VerticalChange * SourceScrollOwner.ExtentHeight
+        SourceScrollOwner.VerticalOffset + e.VerticalChange * extent
           / PART_Target.ActualHeight );
     }
 

@@ -420,6 +420,7 @@ namespace evrorio.ui.controls
 			if (zooming != CanZooming)
 				SetValue(CanZoomingPropertyKey, zooming);
 
+			RecalculateViewport();
 			UpdateContentViewportSize();
 
 			ScrollOwner?.InvalidateScrollInfo();
@@ -473,13 +474,13 @@ namespace evrorio.ui.controls
 				return false;
 
 			double offsetx = OffsetX + delta.X;
-			bool updatedx = offsetx.Equals(OffsetX);
-			if (!updatedx)
+			bool updatedx = !offsetx.Equals(OffsetX);
+			if (updatedx)
 				OffsetX = offsetx;
 
 			double offsety = OffsetY + delta.Y;
 			bool updatedy;
-			if (!(updatedy = offsety.Equals(OffsetY)))
+			if (updatedy = !offsety.Equals(OffsetY))
 				OffsetY = offsety;
 
 			return updatedx || updatedy;
@@ -612,11 +613,11 @@ namespace evrorio.ui.controls
 			double nofsx = focus.X - nfocusoffsetx;
 			double nofxy = focus.Y - nfocusoffsety;
 
-			// The offsets are set before ZoomFactor. Their coercion therefore clamps against the
-			// constrained viewport computed for the previous zoom.
+			// The offsets are set after ZoomFactor, so their coercion clamps against the
+			// constrained viewport computed for the new zoom.
+			ZoomFactor = factor;
 			OffsetX = nofsx;
 			OffsetY = nofxy;
-			ZoomFactor = factor;
 		}
 
 		private void UpdateViewportSize(Size newViewportSize)

@@ -127,7 +127,7 @@ namespace evrorio.ui.controls
         /// </summary>
         private void Zoom_OnPropertyChanged(DependencyPropertyChangedEventArgs e)
         {
-            if (e.OldValue.Equals(e.NewValue))
+            if (e.OldValue.Equals(e.NewValue) || Zoombox == null)
             {
                 return;
             }
