@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using evrorio.corelib.dragdrop.abstracts;
 using evrorio.workspace.bookmark;
 using evrorio.workspace.bookmark.abstracts;
 using evrorio.workspace.bookmark.annotations;
@@ -117,6 +118,22 @@ namespace evrorio.tests
             Assert.False(root.Add(child));
             Assert.False(other.Remove(child));
             Assert.Same(root, child.Parent);
+        }
+
+        [Fact]
+        public void AFolderIsNeitherDroppedOnNorAddedToItselfOrItsSubfolder()
+        {
+            var root = new BookmarkFolderViewModel("Bookmarks");
+            var comics = BookmarkHelper.NewFolder(root, "Comics");
+            var old = BookmarkHelper.NewFolder(comics, "Old");
+
+            Assert.False(((IDropable)comics).CanDrop(comics));
+            Assert.False(((IDropable)old).CanDrop(comics));
+            Assert.False(comics.Add(comics));
+            Assert.False(old.Add(comics));
+            Assert.Same(root, comics.Parent);
+            Assert.Equal(new BookmarkNodeViewModel[] { comics }, root.Nodes);
+            Assert.Empty(old.Nodes);
         }
 
         [Fact]

@@ -58,31 +58,31 @@ namespace evrorio
                 new Product3rdpartyInfo(
                     "AvalonDock",
                     "2.0.2000",
-                    File.OpenText(System.IO.Path.Combine(licenseDirectory, "AvalonDock.txt")).ReadToEnd(),
+                    File.ReadAllText(System.IO.Path.Combine(licenseDirectory, "AvalonDock.txt")),
                     new Uri("https://avalondock.codeplex.com/")
                 ),
                 new Product3rdpartyInfo(
                     "MVVM Light Toolkit",
                     "5.2.0.0",
-                    File.OpenText(System.IO.Path.Combine(licenseDirectory, "MVVM Light Toolkit.txt")).ReadToEnd(),
+                    File.ReadAllText(System.IO.Path.Combine(licenseDirectory, "MVVM Light Toolkit.txt")),
                     new Uri("http://www.mvvmlight.net/")
                 ),
                 new Product3rdpartyInfo(
                     "protobuf-net",
                     "2.0.0.668",
-                    File.OpenText(System.IO.Path.Combine(licenseDirectory, "protobuf-net.txt")).ReadToEnd(),
+                    File.ReadAllText(System.IO.Path.Combine(licenseDirectory, "protobuf-net.txt")),
                     new Uri("https://code.google.com/p/protobuf-net/")
                 ),
                 new Product3rdpartyInfo(
                     "System.Data.SQLite",
                     "1.0.98.1",
-                    File.OpenText(System.IO.Path.Combine(licenseDirectory, "System.Data.SQLite.txt")).ReadToEnd(),
+                    File.ReadAllText(System.IO.Path.Combine(licenseDirectory, "System.Data.SQLite.txt")),
                     new Uri("https://system.data.sqlite.org/index.html/doc/trunk/www/index.wiki")
                 ),
                 new Product3rdpartyInfo(
                     "MahApps.Metro",
                     "1.1.2.0",
-                    File.OpenText(System.IO.Path.Combine(licenseDirectory, "MahApps.Metro.txt")).ReadToEnd(),
+                    File.ReadAllText(System.IO.Path.Combine(licenseDirectory, "MahApps.Metro.txt")),
                     new Uri("http://mahapps.com/")
                 )
             });

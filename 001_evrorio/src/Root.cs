@@ -51,7 +51,7 @@ namespace evrorio
             [Flags]
             public enum ShutdownOptions
             {
-                ShowDialog = 0,
+                ShowDialog = 1 << 1,
                 SetForeground = 1 << 0,
             }
 
@@ -75,9 +75,9 @@ namespace evrorio
                     return false;
                 }
 
-                // With ShowDialog alone (value 0) no other process is looked up and the app just
-                // shuts down without a message.
-                if (shutdownOptions != ShutdownOptions.ShowDialog)
+                // With no option set no other process is looked up and the app just shuts down
+                // without a message.
+                if (shutdownOptions != 0)
                 {
                     try
                     {
@@ -88,9 +88,7 @@ namespace evrorio
                                          .FirstOrDefault(x => x.Id != self.Id);
                         if (other != null)
                         {
-                            // ShowDialog is zero, so this test is always true for any flag set and
-                            // the message box is shown whenever another process is found.
-                            if ((shutdownOptions & ShutdownOptions.ShowDialog) != ShutdownOptions.ShowDialog)
+                            if ((shutdownOptions & ShutdownOptions.ShowDialog) == ShutdownOptions.ShowDialog)
                             {
                                 MessageBox.Show("Sorry, Not allow multiple launch.", "[EVRORIO - BOOT REPORT]", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                             }

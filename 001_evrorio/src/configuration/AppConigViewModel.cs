@@ -156,7 +156,7 @@ namespace evrorio.configuration
         /// <summary>
         /// 設定値の各項目を表す TabItem クラス
         /// </summary>
-        public sealed class TabViewItem : ITabViewItem
+        public sealed class TabViewItem : GalaSoft.MvvmLight.ObservableObject, ITabViewItem
         {
             /// <summary>
             /// ローカライズ文字列 ID を取得
@@ -218,6 +218,7 @@ namespace evrorio.configuration
                 if (lid != null)
                 {
                     this.Caption = lid.Text;
+                    RaisePropertyChanged(nameof(Caption));
                 }
             }
         }

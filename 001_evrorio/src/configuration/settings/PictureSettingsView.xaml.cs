@@ -58,6 +58,10 @@ namespace evrorio.configuration.settings
         {
             if (e.Property == FrameworkElement.DataContextProperty)
             {
+                if (e.OldValue is PictureSettingsViewModel)
+                {
+                    ((INotifyPropertyChanged)e.OldValue).PropertyChanged -= new PropertyChangedEventHandler(this.OnViewModelPropertyChanged);
+                }
                 if (this.DataContext is PictureSettingsViewModel)
                 {
                     // Brings the preview up to the new view model's values first, since the

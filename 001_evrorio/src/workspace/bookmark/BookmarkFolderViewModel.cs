@@ -36,12 +36,17 @@ namespace evrorio.workspace.bookmark
 
 		/// <summary>
 		/// Moving a node detaches it from its old parent first; if that fails the node stays where
-		/// it was. Adding a node that is already a child returns false.
+		/// it was. Adding a node that is already a child, or adding a folder to itself or to one of
+		/// its subfolders, returns false.
 		/// </summary>
 		public bool Add(BookmarkNodeViewModel node)
 		{
 			if (node == null)
 				return false;
+
+			for (var folder = this; folder != null; folder = folder.Parent)
+				if (folder == node)
+					return false;
 
 			if (node.Parent != null)
 			{

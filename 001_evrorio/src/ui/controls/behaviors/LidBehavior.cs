@@ -173,10 +173,10 @@ namespace evrorio.ui.controls.behaviors
 
         private void OnReceived_ConfigurationChangedMesssage(ConfigurationChangedMessage message)
         {
-            // Only a language change triggers a reassignment of Lid.
+            // Only a language change triggers a rebinding of Lid.
             if (message.OldSystem.Language != AppConfig.Current.System.Language)
             {
-                Lid = Lid;
+                Reset();
             }
         }
 

@@ -166,7 +166,7 @@ namespace evrorio.workspace.bookmark.abstracts
 				return false;
 			}
 
-			if (newNode is BookmarkFolderViewModel && oldFolder != Parent) // we are refering on the view model
+			if (newNode is BookmarkFolderViewModel && (oldFolder != Parent || newNode == this)) // we are refering on the view model
 			{
 				// A target whose location begins with the dragged folder's location lies inside
 				// that folder, so dropping there would create a loop.

@@ -42,7 +42,7 @@ namespace evrorio.workspace.bookmark.annotations {
         if ( node == null )
         {
           return new ValidationResult(
-            "BookmarkNewDialog.Validation.SelectedFolder.Required", new[] { "value" } );
+            "BookmarkNewDialog.Validation.SelectedFolder.Required", new[] { validationContext.MemberName } );
         }
         e = node.Nodes.Any( x => x != node && x.Name.ToLower() == name );
       }
@@ -52,7 +52,7 @@ namespace evrorio.workspace.bookmark.annotations {
         throw new ArgumentException( "", "validationContext" );
       if ( e )
         return new ValidationResult( ( ErrorMessage ),
-          new[] { "MemberName" } );
+          new[] { validationContext.MemberName } );
       return ValidationResult.Success;
     }
   }

@@ -212,7 +212,12 @@ namespace evrorio.workspace.bookmark.views
         /// <param name="e">Arguments.</param>
         /// <inheritdoc />
         protected override void OnPropertyChanged(System.Windows.DependencyPropertyChangedEventArgs e) {
-            if (e.Property == DataContextProperty) {
+            if (e.Property == DataContextProperty && e.OldValue is BookmarkViewModel oldViewModel) {
+                oldViewModel.PropertyChanged -= ViewModel_OnPropertyChanged;
+                Messenger.Default.Unregister(this);
+            }
+
+            if (e.Property == DataContextProperty && ViewModel != null) {
                 ViewModel.PropertyChanged += ViewModel_OnPropertyChanged;
 
                 RegisterMessages();
