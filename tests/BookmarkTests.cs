@@ -126,13 +126,15 @@ namespace evrorio.tests
             var root = new BookmarkFolderViewModel("Bookmarks");
             var comics = BookmarkHelper.NewFolder(root, "Comics");
             var old = BookmarkHelper.NewFolder(comics, "Old");
+            var sub = BookmarkHelper.NewFolder(BookmarkHelper.NewFolder(root, "Comics 2020"), "Sub");
 
             Assert.False(((IDropable)comics).CanDrop(comics));
             Assert.False(((IDropable)old).CanDrop(comics));
+            Assert.True(((IDropable)sub).CanDrop(comics));
             Assert.False(comics.Add(comics));
             Assert.False(old.Add(comics));
             Assert.Same(root, comics.Parent);
-            Assert.Equal(new BookmarkNodeViewModel[] { comics }, root.Nodes);
+            Assert.Equal(new BookmarkNodeViewModel[] { comics, sub.Parent }, root.Nodes);
             Assert.Empty(old.Nodes);
         }
 

@@ -42,7 +42,7 @@ namespace evrorio.workspace.bookmark.abstracts
 		/// </summary>
 		public bool ContainsTree(BookmarkNodeViewModel node)
 		{
-			return BookmarkHelper.MaketLocation(node).StartsWith(BookmarkHelper.MaketLocation(this));
+			return (BookmarkHelper.MaketLocation(node) + "\\").StartsWith(BookmarkHelper.MaketLocation(this) + "\\");
 		}
 		#region base class overrides
 		public override string ToString ()
@@ -168,10 +168,10 @@ namespace evrorio.workspace.bookmark.abstracts
 
 			if (newNode is BookmarkFolderViewModel && (oldFolder != Parent || newNode == this)) // we are refering on the view model
 			{
-				// A target whose location begins with the dragged folder's location lies inside
-				// that folder, so dropping there would create a loop.
-				var oldPath = BookmarkHelper.MaketLocation(newNode);
-				if (BookmarkHelper.MaketLocation(parentFolder).StartsWith(oldPath))
+				// A target whose location begins with the dragged folder's location and a separator
+				// lies inside that folder, so dropping there would create a loop.
+				var oldPath = BookmarkHelper.MaketLocation(newNode) + "\\";
+				if ((BookmarkHelper.MaketLocation(parentFolder) + "\\").StartsWith(oldPath))
 				{
 					return false;
 				}
