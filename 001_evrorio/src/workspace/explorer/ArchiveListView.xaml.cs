@@ -230,10 +230,10 @@ namespace evrorio.workspace.explorer {
                 return;
             if (!ReferenceEquals(message.Archive, view.CurrentItem))
                 return;
-            if (view.IsCurrentAfterLast)
+            if (view.MoveCurrentToNext() == false) {
+                view.MoveCurrentTo(message.Archive);
                 view.MoveCurrentToPrevious();
-            else if (view.IsCurrentBeforeFirst)
-                view.MoveCurrentToNext();
+            }
         }
 
         void MessageHandler(ArchiveMessages.ArchiveMoved message) {
@@ -279,6 +279,13 @@ namespace evrorio.workspace.explorer {
         }
 
         protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e) {
+            if (e.Property == FrameworkElement.DataContextProperty && e.OldValue is ArchiveListViewModel) {
+                ((ArchiveListViewModel)e.OldValue).PropertyChanged -= ViewModel_PropertyChanged;
+                Messenger.Default.Unregister<ConfigurationChangedMessage>(this);
+                Messenger.Default.Unregister<ArchiveMessages.ArchiveMoving>(this);
+                Messenger.Default.Unregister<ArchiveMessages.ArchiveMoved>(this);
+                Messenger.Default.Unregister<ExplorerViewModel.Messages.ArchiveDeleted>(this);
+            }
             // This runs on every DataContext change to an ArchiveListViewModel, not just the
             // first.
             if (e.Property == FrameworkElement.DataContextProperty && DataContext is ArchiveListViewModel) {
@@ -437,10 +444,10 @@ namespace evrorio.workspace.explorer {
             // Selection
             //
             view.MoveCurrentTo(item);
-            if (view.IsCurrentAfterLast)
+            if (view.MoveCurrentToNext() == false) {
+                view.MoveCurrentTo(item);
                 view.MoveCurrentToPrevious();
-            else
-                view.MoveCurrentToNext();
+            }
 
             // When deletion reports failure, the selection returns to the item.
             if (ViewModel.DeleteArchive(archive, view.CurrentItem as ArchiveViewModel) == false)
@@ -487,8 +494,9 @@ namespace evrorio.workspace.explorer {
             // otherwise nothing is restored. For example, with saved [Size, Name] and the grid at
             // [Name, Size, ...], "Size" is found at 1, gets its width and moves to 0. "Name" is
             // then already at 1, so it stays. Columns not in the saved list keep their width and
-            // follow the moved ones.
+            // follow the moved ones. Saved names with no column take no position.
             if (settings.ColumnHeaderWidths != null && settings.ColumnNames != null && settings.ColumnHeaderWidths.Length == settings.ColumnNames.Length) {
+                var position = 0;
                 for (var index = 0; index < settings.ColumnNames.Length; index++) {
                     var columnName = settings.ColumnNames[index];
                     var columnWidthIndex = -1;
@@ -499,8 +507,10 @@ namespace evrorio.workspace.explorer {
                         columnWidthIndex = i;
                         break;
                     }
-                    if (columnWidthIndex != -1 && index != columnWidthIndex)
-                        grid.Columns.Move(columnWidthIndex, index);
+                    if (columnWidthIndex != -1 && position != columnWidthIndex)
+                        grid.Columns.Move(columnWidthIndex, position);
+                    if (columnWidthIndex != -1)
+                        position++;
                 }
             }
             // This also sets the last sort fields that Sort() and Serialize read, and the clicked

@@ -167,6 +167,12 @@ namespace evrorio.workspace.explorer
                         {
                             relativeTarget = relativeTarget.Substring(1);
                         }
+                        else if (currentLocation.EndsWith("\\") == false)
+                        {
+                            // No separator follows the location: target is a sibling such as
+                            // "C:\Database" for "C:\Data", so no item here matches.
+                            relativeTarget = null;
+                        }
                         var items = new ReadOnlyCollection<ArchiveItemViewModel>(current.Items);
                         foreach (var item in items)
                         {
@@ -274,6 +280,12 @@ namespace evrorio.workspace.explorer
                         if (string.IsNullOrWhiteSpace(relativeTarget) == false && relativeTarget.StartsWith("\\"))
                         {
                             relativeTarget = relativeTarget.Substring(1);
+                        }
+                        else if (currentLocation.EndsWith("\\") == false)
+                        {
+                            // No separator follows the location: target is a sibling such as
+                            // "C:\Database" for "C:\Data", so no item here matches.
+                            relativeTarget = null;
                         }
                         var items = new ReadOnlyCollection<ArchiveItemViewModel>(current.Items);
                         for (var i = 0; i < items.Count; i += 1)

@@ -150,6 +150,10 @@ namespace evrorio.workspace.explorer
         /// </summary>
         protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
         {
+            if (e.Property == DataContextProperty && e.OldValue is ExplorerViewModel)
+            {
+                Messenger.Default.Unregister<ExplorerMessages.BringIntoViewRequest>(this);
+            }
             if (e.Property == DataContextProperty && ViewModel != null)
             {
                 RegisterCommands();
@@ -162,13 +166,14 @@ namespace evrorio.workspace.explorer
         /// Exceptions reach the catch only when CheckBeginInvokeOnUI runs the action inline on the
         /// UI thread. When the action is queued, failures surface on the dispatcher instead.
         /// </summary>
-        private void BringIntoView(ArchiveViewModel target)
+        private async void BringIntoView(ArchiveViewModel target)
         {
             if (target == null)
             {
                 return;
             }
             var selected = ArchiveView.SelectedItem;
+            var retried = false;
             while (true)
             {
                 try
@@ -182,12 +187,13 @@ namespace evrorio.workspace.explorer
                     {
                         break;
                     }
-                    // Stops when ExplorerBringer2 returns no task. Otherwise the whole bring is
-                    // tried again.
-                    if (ExplorerBringer2.BringIntoMoveAsync(location, false) == null)
+                    // Stops when ExplorerBringer2 finds no node. Otherwise the path is now loaded
+                    // and the whole bring is tried once more.
+                    if (retried || await ExplorerBringer2.BringIntoMoveAsync(location, false) == null)
                     {
                         break;
                     }
+                    retried = true;
                     continue;
                 }
                 break;

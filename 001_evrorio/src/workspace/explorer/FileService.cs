@@ -198,13 +198,17 @@ namespace evrorio.workspace.explorer
             finally
             {
                 // The mask is cleared even on failure or cancel, otherwise later outside changes
-                // to these paths would be ignored for good. Events that arrive after removal are
-                // no longer masked.
-                lock (_guard)
+                // to these paths would be ignored for good. The watcher handlers run queued on the
+                // UI thread, so the mask is cleared there too, behind the handlers queued for this
+                // move. Events that arrive after removal are no longer masked.
+                DispatcherHelper.UIDispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
                 {
-                    _fileSystemWatchMaskSet.Remove(sourceFileName);
-                    _fileSystemWatchMaskSet.Remove(destinationFileName);
-                }
+                    lock (_guard)
+                    {
+                        _fileSystemWatchMaskSet.Remove(sourceFileName);
+                        _fileSystemWatchMaskSet.Remove(destinationFileName);
+                    }
+                }));
             }
         }
 
@@ -222,10 +226,13 @@ namespace evrorio.workspace.explorer
             }
             finally
             {
-                lock (_guard)
+                DispatcherHelper.UIDispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
                 {
-                    _fileSystemWatchMaskSet.Remove(file);
-                }
+                    lock (_guard)
+                    {
+                        _fileSystemWatchMaskSet.Remove(file);
+                    }
+                }));
             }
         }
         #endregion

@@ -228,10 +228,11 @@ namespace evrorio.workspace.explorer {
                 &&  layout.ColumnHeaderWidths != null
                 &&  layout.ColumnNames != null
                 &&  layout.ColumnHeaderWidths.Length == layout.ColumnNames.Length) {
-                    // Stored position i is filled in order, so columns already placed at lower
+                    // Stored names fill the positions in order, so columns already placed at lower
                     // indexes stay put. Example: stored [B, A], current [A, B, C]: i=0 moves B
                     // from 1 to 0, giving [B, A, C]; at i=1 A is already in place. Stored names
-                    // with no matching column are skipped.
+                    // with no matching column are skipped and take no position.
+                    var position = 0;
                     for(var i = 0; i < layout.ColumnNames.Length; i++) {
                         var to = -1;
                         for(var from = 0; from < view.Columns.Count; from++) {
@@ -242,9 +243,10 @@ namespace evrorio.workspace.explorer {
                             }
                         }
                         if(to != -1) {
-                            if(i != to) {
-                                view.Columns.Move(to, i);
+                            if(position != to) {
+                                view.Columns.Move(to, position);
                             }
+                            position++;
                         }
                     }
                 }
@@ -277,10 +279,15 @@ namespace evrorio.workspace.explorer {
             if(e.Property == FrameworkElement.DataContextProperty) {
                 this.RegisterCommands();
 
-                this.ViewModel.PropertyChanged += this.ViewModel_OnPropertyChanged;
+                if(e.OldValue is ItemListViewModel) {
+                    ((ItemListViewModel)e.OldValue).PropertyChanged -= this.ViewModel_OnPropertyChanged;
+                }
+                if(this.ViewModel != null) {
+                    this.ViewModel.PropertyChanged += this.ViewModel_OnPropertyChanged;
+                }
 
                 // Shows the arrow for whatever sort the new view model already has.
-                var sortDescription = this.ViewModel.SortDescription;
+                var sortDescription = this.ViewModel?.SortDescription;
                 if(sortDescription != null) {
                     this.UpdateColumnHeaderTemplate(sortDescription.Value.PropertyName, sortDescription.Value.Direction);
                 }

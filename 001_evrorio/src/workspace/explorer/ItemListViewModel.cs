@@ -127,7 +127,7 @@ namespace evrorio.workspace.explorer
 			if (archive.Items.Count == 0) 
 				return;
 
-			var sorted = await Task.Run<IOrderedEnumerable<ArchiveItemViewModel>>(() => this.SortInternal(description.Value), token);
+			var sorted = await Task.Run<IOrderedEnumerable<ArchiveItemViewModel>>(() => this.SortInternal(archive, description.Value), token);
 			if(sorted != null)
 			{
 				// BeforeSort fires before the items collection is replaced, so handlers still see
@@ -151,11 +151,11 @@ namespace evrorio.workspace.explorer
 		}
 
 		/// <summary>
-		/// Items are read from this.Archive at the time the sort runs on the worker thread, not
-		/// from the archive captured by the caller. Any property name other than the four handled
-		/// throws ArgumentException.
+		/// Items are read from the archive captured by the caller, which is also the one they are
+		/// assigned back to. Any property name other than the four handled throws
+		/// ArgumentException.
 		/// </summary>
-		private IOrderedEnumerable<ArchiveItemViewModel> SortInternal(SortDescription description)
+		private IOrderedEnumerable<ArchiveItemViewModel> SortInternal(ArchiveViewModel archive, SortDescription description)
 		{
 			switch (description.PropertyName)
 			{
@@ -164,23 +164,23 @@ namespace evrorio.workspace.explorer
 						// Natural comparison orders names such as "a2" before "a10".
 						var comparer = new FileManager.NaturalStringComparer();
 						return (description.Direction == ListSortDirection.Ascending) ?
-							this.Archive.Items.OrderBy(x => x.Name, comparer) :
-							this.Archive.Items.OrderByDescending(x => x.Name, comparer);
+							archive.Items.OrderBy(x => x.Name, comparer) :
+							archive.Items.OrderByDescending(x => x.Name, comparer);
 					}
 				case nameof(ArchiveItemViewModel.Size):
 					return (description.Direction == ListSortDirection.Ascending) ?
-						this.Archive.Items.OrderBy(x => x.Size) :
-						this.Archive.Items.OrderByDescending(x => x.Size);
+						archive.Items.OrderBy(x => x.Size) :
+						archive.Items.OrderByDescending(x => x.Size);
 
 				case nameof(ArchiveItemViewModel.LastModifiedTime):
 					return (description.Direction == ListSortDirection.Ascending) ?
-						   this.Archive.Items.OrderBy(x => x.LastModifiedTime) :
-						   this.Archive.Items.OrderByDescending(x => x.LastModifiedTime);
+						   archive.Items.OrderBy(x => x.LastModifiedTime) :
+						   archive.Items.OrderByDescending(x => x.LastModifiedTime);
 
 				case nameof(ArchiveItemViewModel.CreationTime):
 					return (description.Direction == ListSortDirection.Ascending) ?
-						this.Archive.Items.OrderBy(x => x.CreationTime) :
-						this.Archive.Items.OrderByDescending(x => x.CreationTime);
+						archive.Items.OrderBy(x => x.CreationTime) :
+						archive.Items.OrderByDescending(x => x.CreationTime);
 			}
 
 			throw new ArgumentException("PropertyName");
