@@ -68,6 +68,18 @@ namespace evrorio.tests
             }
         }
 
+        [Fact]
+        public void CleaningUpAnUnexpandedArchiveFileLeavesTheOthersTheirExpander()
+        {
+            var cleaned = new ArchiveViewModel(ArchiveType.File, new Archive("a.zip", DateTime.Now, DateTime.Now, null, false));
+            var other = new ArchiveViewModel(ArchiveType.File, new Archive("b.zip", DateTime.Now, DateTime.Now, null, false));
+            Assert.Single(cleaned.Subarchives);
+
+            cleaned.Cleanup();
+
+            Assert.Single(other.Subarchives);
+        }
+
         /// <summary>
         /// An archive plug-in for ".zip" that lists two pictures, a little later.
         /// </summary>

@@ -357,7 +357,8 @@ namespace evrorio.workspace
 				current.Model.Tag = null;
 			}
 
-			if (current._children != null)
+			// The shared dummy set is left alone, since every unloaded file archive shows it.
+			if (current._children != null && current._children.Result != _DummyChildren)
 			{
 				if (current._children.Result != null)
 				{

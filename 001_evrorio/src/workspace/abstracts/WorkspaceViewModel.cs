@@ -167,6 +167,8 @@ namespace evrorio.workspace.abstracts
             MessengerInstance.Register<ExplorerViewModel.Messages.ArchiveDeleted>(this, message =>
             {
                 string oldLocation = message.DeletedArchive.Model.MakeLocation();
+                // Only paths going on past a separator are nested; a drive root already ends in one.
+                string oldPrefix = oldLocation.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 // Iterates over a copy because CloseCommand can remove documents from the
                 // collection during the loop.
                 foreach (DocumentViewModel document in Documents.ToArray())
@@ -176,7 +178,7 @@ namespace evrorio.workspace.abstracts
                             document.CloseCommand.Execute(null);
                         else
                             document.Setup(message.NewSelectedArchive);
-                    else if (document.Archive.Model.MakeLocation().StartsWith(oldLocation))
+                    else if (document.Archive != null && (document.Archive.Model.MakeLocation() + Path.DirectorySeparatorChar).StartsWith(oldPrefix))
                         document.CloseCommand.Execute(null);
                 }
 
@@ -872,8 +874,9 @@ namespace evrorio.workspace.abstracts
 
                     // layout を先にストアする。data のストアが失敗した場合は、
                     // layout を削除する（ロールバック)。
-                    service
-                        .StoreAsync(layout)
+                    // The fault continuations hang off the store tasks, which are the ones that fault.
+                    var layoutStored = service.StoreAsync(layout);
+                    layoutStored
                         .ContinueWith(_ =>
                         {
                             var layoutData = new LayoutData
@@ -885,9 +888,9 @@ namespace evrorio.workspace.abstracts
                             // The layout record is stored first and the layout data second; if the
                             // data store faults, the layout record is deleted so no layout without
                             // data remains.
-                            service
-                                .StoreAsync(layoutData)
-                                .ContinueWith(__ => { showSuccess(); }, TaskContinuationOptions.OnlyOnRanToCompletion)
+                            var dataStored = service.StoreAsync(layoutData);
+                            dataStored.ContinueWith(__ => { showSuccess(); }, TaskContinuationOptions.OnlyOnRanToCompletion);
+                            dataStored
                                 .ContinueWith(
                                     d =>
                                     {
@@ -895,8 +898,8 @@ namespace evrorio.workspace.abstracts
                                         showError();
                                     },
                                     TaskContinuationOptions.OnlyOnFaulted);
-                        }, TaskContinuationOptions.OnlyOnRanToCompletion)
-                        .ContinueWith(d => { showError(); }, TaskContinuationOptions.OnlyOnFaulted);
+                        }, TaskContinuationOptions.OnlyOnRanToCompletion);
+                    layoutStored.ContinueWith(d => { showError(); }, TaskContinuationOptions.OnlyOnFaulted);
                 }
             }
             catch (Exception e)
@@ -1502,16 +1505,20 @@ namespace evrorio.workspace.abstracts
             ArchiveViewModel selectArchive = selectArchiveIndex == -1 ? parent : parent.Subarchives[selectArchiveIndex];
 
             string oldLocation = e.OldLocation;
+            // Only paths going on past a separator are nested; a drive root already ends in one.
+            string oldPrefix = oldLocation.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 
             foreach (DocumentViewModel document in Documents.ToArray())
             {
+                if (document.Archive == null)
+                    continue;
                 string location = document.Archive.Model.MakeLocation();
                 if (oldLocation.Equals(location))
                 {
                     // アーカイブが削除された場合、他のアーカイブを選択状態とする。
                     document.Setup(selectArchive);
                 }
-                else if (location.StartsWith(oldLocation))
+                else if (location.StartsWith(oldPrefix))
                 {
                     // Nested documents close on the UI thread, since file service events may
                     // arrive elsewhere; the deleted archive's own documents are moved at once.
@@ -1524,7 +1531,7 @@ namespace evrorio.workspace.abstracts
             if (ExplorerTool.SelectedArchive != null)
             {
                 string selectedLocation = ExplorerTool.SelectedArchive.Model.MakeLocation();
-                if (ExplorerTool.SelectedArchive == e.Archive || selectedLocation.StartsWith(oldLocation))
+                if (ExplorerTool.SelectedArchive == e.Archive || (selectedLocation + Path.DirectorySeparatorChar).StartsWith(oldPrefix))
                 {
                     // アーカイブが削除された場合、他のアーカイブを選択状態とする。
                     selectArchive.IsSelected = true;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
 using System.IO;
-using System.Security.Authentication;
 using System.Threading;
 using System.Threading.Tasks;
 using evrorio.annotations;
@@ -145,7 +144,7 @@ namespace evrorio.workspace.archive {
                                         // are not searched.
                                         var item       = new ArchiveItem(archive.Model, fileInfo.Name, fileInfo.Length, fileInfo.CreationTime, fileInfo.LastWriteTime, true);
                                         result.Add(new ArchiveItemViewModel(type, archive, item));
-                                    } catch ( AuthenticationException ) {
+                                    } catch ( UnauthorizedAccessException ) {
                                         // NOTE: アクセスを拒否されたフォルダならカウントを減らして無視する
                                         totalCount--;
                                     }

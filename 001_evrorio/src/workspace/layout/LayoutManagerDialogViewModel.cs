@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -25,6 +26,12 @@ namespace evrorio.workspace.layout {
 	public sealed class LayoutManagerDialogViewModel : ViewModelBase {
 		[NotNull]
 		readonly IDataStoreService _service;
+
+		/// <summary>
+		/// The name each listed layout is stored under, which stays the old one after a rename until
+		/// Commit moves it.
+		/// </summary>
+		readonly Dictionary<LayoutViewModel, string> _storedNames = new Dictionary<LayoutViewModel, string>();
 
 
 		LayoutViewModel _selectedItem;
@@ -69,6 +76,7 @@ namespace evrorio.workspace.layout {
 			var items = new ObservableCollection<LayoutViewModel>();
 			foreach (var x in await _service.FindAllAsync<Layout>()) {
 				var y = new LayoutViewModel(x);
+				_storedNames[y] = x.Name;
 				items.Add(y);
 			}
 			return items;
@@ -83,7 +91,7 @@ namespace evrorio.workspace.layout {
 			if (ItemsResult == null) { return; }
 
 			foreach (var x in _service.FindAll<Layout>()) {
-				var y = ItemsResult.FirstOrDefault(_ => _.Name == x.Name);
+				var y = ItemsResult.FirstOrDefault(_ => _storedNames[_] == x.Name);
 				if (y == null) {
 					// Remove
 					_service.Delete(x);
@@ -96,6 +104,17 @@ namespace evrorio.workspace.layout {
 					if (!y.IsDirty) { continue; }
 
 					_service.Store(y.Model);
+					if (y.Name != x.Name) {
+						// Renamed: the data moves to the new name, then the old records go.
+						var data = _service.Load<LayoutData>(x.Name);
+						if (data != null) {
+							data.Id = y.Name;
+							_service.Store(data);
+						}
+						_service.Delete(x);
+						_service.Delete<LayoutData>(x.Name);
+						_storedNames[y] = y.Name;
+					}
 				}
 			}
 		}
@@ -147,7 +166,7 @@ namespace evrorio.workspace.layout {
 		}
 
 		void Command_Load_Execute() {
-			var layout = _service.Load<LayoutData>(SelectedItem.Name);
+			var layout = _service.Load<LayoutData>(_storedNames[SelectedItem]);
 			if (layout == null) {
 				AppConfig.Current.ShowErrorDialog("DialogMessage.ItemNotFound", SelectedItem.Name);
 				return;

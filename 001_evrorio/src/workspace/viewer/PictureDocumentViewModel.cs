@@ -47,6 +47,8 @@ namespace evrorio.workspace.viewer
         // 设置忙碌状态
 
         private bool _isBusy;
+        // Busy notification tasks still running; only the last one to end clears IsBusy.
+        private int _busyCount;
 
         /// <summary>
         /// 获取图片列表
@@ -148,9 +150,10 @@ namespace evrorio.workspace.viewer
         private async Task CreateBusyNotificationTask()
         {
             // IsBusy is cleared in finally, so it resets even when one of the picture commands
-            // faults or is cancelled.
+            // faults or is cancelled, but not while a newer load is still running.
             try
             {
+                _busyCount++;
                 IsBusy = true;
 
                 // Wait for this task to complete
@@ -158,7 +161,8 @@ namespace evrorio.workspace.viewer
             }
             finally
             {
-                IsBusy = false;
+                if (--_busyCount == 0)
+                    IsBusy = false;
             }
         }
 

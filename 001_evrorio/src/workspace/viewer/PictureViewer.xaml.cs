@@ -486,6 +486,14 @@ namespace evrorio.workspace.viewer {
             // Runs on every DataContext change to a picture document. force applies all background
             // settings once, whatever the old values were.
             if (args.Property == FrameworkElement.DataContextProperty) {
+                // The old view model's subscriptions are dropped first, so none is made twice.
+                if (args.OldValue is PictureDocumentViewModel oldViewModel) {
+                    UnregisterMessages();
+                    BackgroundTile.PreviewMouseDown -= BackgroundTile_OnPreviewMouseDown;
+                    Zoombox.PreviewMouseDown -= ZoomboxOnPreviewMouseDown;
+                    oldViewModel.ArchiveChanged -= OnArchiveChanged;
+                    CleanupThumbnail();
+                }
                 if (DataContext is PictureDocumentViewModel) {
                     OnConfigurationChanged(AppConfig.Current.Picture, true);
                     RegisterMessages();
