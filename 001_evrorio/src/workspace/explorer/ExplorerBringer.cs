@@ -428,6 +428,12 @@ namespace evrorio.workspace.explorer
                             {
                                 subLocateKey = subLocateKey.Substring(1);
                             }
+                            else if (!currentLocation.EndsWith(@"\"))
+                            {
+                                // No separator follows the location: the target is a sibling
+                                // such as "C:\Data2", so no item here matches.
+                                subLocateKey = null;
+                            }
 
                             var items = new System.Collections.ObjectModel.ReadOnlyCollection<ArchiveItemViewModel>(current.Items);
                             for (var i = 0; i < items.Count; i++)
