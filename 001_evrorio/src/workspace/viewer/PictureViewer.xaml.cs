@@ -55,10 +55,10 @@ namespace evrorio.workspace.viewer {
             ViewModel.ArchiveChanged += OnArchiveChanged;
         }
 
-        private void UnregisterEvents() {
+        private void UnregisterEvents(PictureDocumentViewModel viewModel) {
             BackgroundTile.PreviewMouseDown -= BackgroundTile_OnPreviewMouseDown;
             Zoombox.PreviewMouseDown -= ZoomboxOnPreviewMouseDown;
-            ViewModel.ArchiveChanged -= OnArchiveChanged;
+            viewModel.ArchiveChanged -= OnArchiveChanged;
         }
 
         private void BackgroundTile_OnPreviewMouseDown(object sender, MouseButtonEventArgs e) {
@@ -489,9 +489,7 @@ namespace evrorio.workspace.viewer {
                 // The old view model's subscriptions are dropped first, so none is made twice.
                 if (args.OldValue is PictureDocumentViewModel oldViewModel) {
                     UnregisterMessages();
-                    BackgroundTile.PreviewMouseDown -= BackgroundTile_OnPreviewMouseDown;
-                    Zoombox.PreviewMouseDown -= ZoomboxOnPreviewMouseDown;
-                    oldViewModel.ArchiveChanged -= OnArchiveChanged;
+                    UnregisterEvents(oldViewModel);
                     CleanupThumbnail();
                 }
                 if (DataContext is PictureDocumentViewModel) {
