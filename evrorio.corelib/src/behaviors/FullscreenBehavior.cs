@@ -188,7 +188,7 @@ namespace evrorio.corelib.behaviors
 
         #endregion
 
-        #region Local memebers
+        #region Local members
 
         private WindowInfo _lastWindowInfo;
 

@@ -13,7 +13,7 @@ namespace evrorio.corelib.behaviors
         /// <summary>
         /// The owner type passed here is the base class, not this class.
         /// </summary>
-        public static readonly DependencyProperty DetectCommandProeprty =
+        public static readonly DependencyProperty DetectCommandProperty =
             DependencyProperty.Register("DetectCommand", typeof(ICommand), typeof(evrorio.corelib.behaviors.abstracts.MouseDoubleClickBehavior),
                                         new FrameworkPropertyMetadata(null));
 
@@ -21,11 +21,11 @@ namespace evrorio.corelib.behaviors
         {
             get
             {
-                return (ICommand)GetValue(DetectCommandProeprty);
+                return (ICommand)GetValue(DetectCommandProperty);
             }
             set
             {
-                SetValue(DetectCommandProeprty, value);
+                SetValue(DetectCommandProperty, value);
             }
         }
 

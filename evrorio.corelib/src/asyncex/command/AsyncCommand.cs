@@ -61,7 +61,7 @@ namespace evrorio.corelib.asyncex.command
         /// <summary>
         /// Waits for the current run if there is one; when no run is active it returns at once.
         /// </summary>
-        public async Task SafeExcecutionCompletion()
+        public async Task SafeExecutionCompletion()
         {
             if (!CanExecute())
             {
@@ -188,12 +188,12 @@ namespace evrorio.corelib.asyncex.command
         public static AsyncCommand<TResult> Create<TResult>([NotNull] Func<Task<TResult>> command)
         {
             // The command parameter is ignored by this and the next overload.
-            return new AsyncCommand<TResult>((paramter, _) => command());
+            return new AsyncCommand<TResult>((parameter, _) => command());
         }
 
         public static AsyncCommand<TResult> Create<TResult>([NotNull] Func<CancellationToken, Task<TResult>> command)
         {
-            return new AsyncCommand<TResult>((paramter, token) => command(token));
+            return new AsyncCommand<TResult>((parameter, token) => command(token));
         }
 
         public static AsyncCommand<TResult> Create<TResult>([NotNull] Func<object, CancellationToken, Task<TResult>> command)

@@ -13,14 +13,14 @@ namespace evrorio.corelib.behaviors.abstracts
     {
         #region Public Properties
 
-        public static readonly DependencyProperty DetectionIntervalProeprty =
+        public static readonly DependencyProperty DetectionIntervalProperty =
     DependencyProperty.Register("DetectionInterval", typeof(int), typeof(MouseDoubleClickBehavior),
                                 new FrameworkPropertyMetadata(200, DetectionInterval_OnPropertyChanged));
 
         public int DetectionInterval
         {
-            get { return (int)GetValue(DetectionIntervalProeprty); }
-            set { SetValue(DetectionIntervalProeprty, value); }
+            get { return (int)GetValue(DetectionIntervalProperty); }
+            set { SetValue(DetectionIntervalProperty, value); }
         }
 
         private static void DetectionInterval_OnPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -100,7 +100,7 @@ namespace evrorio.corelib.behaviors.abstracts
 
         #endregion
 
-        #region Local memebers
+        #region Local members
 
         private DispatcherTimer _timer;
         private bool _isDetectionStarted;

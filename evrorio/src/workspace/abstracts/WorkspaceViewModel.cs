@@ -506,7 +506,7 @@ namespace evrorio.workspace.abstracts
                 IsDocumentOpening = true;
                 // Waits on the command that called OpenDocumentAsync, so this task ends only after
                 // that command's body has returned.
-                await Commands.FileDropped.SafeExcecutionCompletion();
+                await Commands.FileDropped.SafeExecutionCompletion();
             }
             finally
             {
