@@ -101,11 +101,11 @@ namespace evrorio.servicelib.caching.abstracts {
                 // largest. OrderByDescending reads the whole sequence before the loop starts, so
                 // removing entries from the dictionary during the loop does not break the
                 // enumeration.
-                foreach ( Cache @remove in this._cache.Values.OrderByDescending( this.RemoveStandbyPriority ).ThenByDescending( x => ( current - x.LastUseTime ).TotalMilliseconds ).ThenByDescending( x => x.InternalCache.Size ) ) {
+                foreach ( Cache entry in this._cache.Values.OrderByDescending( this.RemoveStandbyPriority ).ThenByDescending( x => ( current - x.LastUseTime ).TotalMilliseconds ).ThenByDescending( x => x.InternalCache.Size ) ) {
                     if ( availableSize >= requiredSize ) {
                         return;
                     }
-                    this.Remove( @remove );
+                    this.Remove( entry );
                     availableSize = this._capacity - this._size;
                 }
             }
@@ -120,7 +120,7 @@ namespace evrorio.servicelib.caching.abstracts {
                 where (current - x.LastUseTime).TotalMilliseconds >= this._options.ItemTTL || this._releaseKeySet.Contains( x.Key )
                 select x
             ).ToArray()
-            .Sum( @remove => this.Remove( @remove ) );
+            .Sum( entry => this.Remove( entry ) );
         }
 
         /// <summary>
