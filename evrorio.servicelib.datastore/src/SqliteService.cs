@@ -120,7 +120,7 @@ namespace evrorio.servicelib.datastore
                     long pos = 0;
                     // Reads the blob in 1024-byte chunks at a growing offset until GetBytes
                     // returns 0. A 2500-byte blob takes reads of 1024, 1024, 452, then 0.
-                    while ((readCount = reader.GetBytes(0, pos, buffer, 0, 1024)) > 0)
+                    while ((readCount = reader.GetBytes(0, pos, buffer, 0, buffer.Length)) > 0)
                     {
                         bufferStream.Write(buffer, 0, (int)readCount);
                         pos += readCount;
@@ -188,7 +188,7 @@ namespace evrorio.servicelib.datastore
             return data;
         }
 
-        void IDataStoreService.Store<TBlob>(TBlob root)
+        void IDataStoreService.Store<TBlob>(TBlob blob)
         {            
             Connection<TBlob>(delegate (SQLiteConnection connection, string table)
             {
@@ -199,7 +199,7 @@ namespace evrorio.servicelib.datastore
                     var exists = false;
                     // The @id parameter added here is reused by the UPDATE or INSERT below,
                     // because the same command object is kept.
-                    command.Parameters.Add("@id", DbType.String).Value = root.Id;
+                    command.Parameters.Add("@id", DbType.String).Value = blob.Id;
                     command.CommandText = string.Format("SELECT id FROM {0} WHERE id=@id", table);
                     using (var reader = command.ExecuteReader())
                     {
@@ -217,7 +217,7 @@ namespace evrorio.servicelib.datastore
 
                     using (var bufferStream = new MemoryStream())
                     {
-                        Serializer.NonGeneric.Serialize(bufferStream, root.CreateMemento());
+                        Serializer.NonGeneric.Serialize(bufferStream, blob.CreateMemento());
                         bufferStream.Position = 0;
 
                         // The @data parameter is only added after the SELECT, since the SELECT
@@ -229,9 +229,9 @@ namespace evrorio.servicelib.datastore
             });
         }
 
-        void IDataStoreService.Delete<TBlob>(TBlob root)
+        void IDataStoreService.Delete<TBlob>(TBlob blob)
         {
-            ((IDataStoreService)this).Delete<TBlob>(root.Id);
+            ((IDataStoreService)this).Delete<TBlob>(blob.Id);
         }
 
         void IDataStoreService.Delete<TBlob>(string id)
@@ -259,15 +259,15 @@ namespace evrorio.servicelib.datastore
             return Task.FromResult(((IDataStoreService)this).Load<TBlob>(id));
         }
 
-        Task IDataStoreService.StoreAsync<TBlob>(TBlob root)
+        Task IDataStoreService.StoreAsync<TBlob>(TBlob blob)
         {
             // Unlike loads, writes and deletes run on the thread pool.
-            return Task.Run(delegate {  ((IDataStoreService)this).Store(root); });
+            return Task.Run(delegate {  ((IDataStoreService)this).Store(blob); });
         }
 
-        Task IDataStoreService.DeleteAsync<TBlob>(TBlob root)
+        Task IDataStoreService.DeleteAsync<TBlob>(TBlob blob)
         {
-            return Task.Run(delegate { ((IDataStoreService)this).Delete(root); });
+            return Task.Run(delegate { ((IDataStoreService)this).Delete(blob); });
         }
 
         Task IDataStoreService.DeleteAsync<TBlob>(string id)

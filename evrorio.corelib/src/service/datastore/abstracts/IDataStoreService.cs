@@ -25,7 +25,7 @@ namespace evrorio.corelib.service.datastore.abstracts
     /// <summary>
     /// Two overloads remove an item either by instance or by id.
     /// </summary>
-    void Delete<TBlob>([NotNull] TBlob root) where TBlob : IBlob;
+    void Delete<TBlob>([NotNull] TBlob blob) where TBlob : IBlob;
 
     void Delete<TBlob>([NotNull] string id) where TBlob : IBlob;
 
