@@ -80,18 +80,18 @@ namespace evrorio.servicelib.logging
 
         private void Logging(LogLevel level, string message, string memberName, string filePath, int lineNumber)
         {
-            var locate = string.Empty;
+            var location = string.Empty;
 
             if ( _settings.AddFileInfo )
-                locate = $"[{memberName}] {filePath}({lineNumber})";
+                location = $"[{memberName}] {filePath}({lineNumber})";
 
             // Indents continuation lines so every line of a multi-line message stays under its
             // header, e.g. "a\nb" becomes "a\n\tb".
             message = message.Replace("\n", "\n\t");
             var now = System.DateTime.Now;
-            // The header looks like "2024-01-02 03:04:05 007 ###Warning###-locate-", with
+            // The header looks like "2024-01-02 03:04:05 007 ###Warning###-location-", with
             // milliseconds padded to three digits.
-            var log = $"{now.ToString("yyyy-MM-dd HH:mm:ss")} {now.Millisecond:D3} ###{level}###-{locate}-\n\t{message}";
+            var log = $"{now.ToString("yyyy-MM-dd HH:mm:ss")} {now.Millisecond:D3} ###{level}###-{location}-\n\t{message}";
 
             if ( _settings.IsOutputToFile )
                 _writer.WriteLine(log);
@@ -125,8 +125,8 @@ namespace evrorio.servicelib.logging
             // queue is first-in first-out.
             System.Action outputter = () =>
             {
-                if ( _queue.TryDequeue(out var logger) )
-                    logger();
+                if ( _queue.TryDequeue(out var entry) )
+                    entry();
             };
 
             using ( var signal = new AutoResetEvent(false) )
