@@ -58,7 +58,7 @@ namespace evrorio.servicelib.plugin
                 // The catalog always contains this assembly. The "plugin" folder next to it is
                 // added only when that folder exists, so a missing folder just means no add-ons
                 // rather than an error.
-                using (var catalogs = new AggregateCatalog(
+                using (var catalog = new AggregateCatalog(
                     new AssemblyCatalog(System.Reflection.Assembly.GetExecutingAssembly())))
                 {
                     var assemblyPath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
@@ -67,11 +67,11 @@ namespace evrorio.servicelib.plugin
                         var pluginPath = Path.Combine(assemblyPath, "plugin");
                         if (Directory.Exists(pluginPath))
                         {
-                            catalogs.Catalogs.Add(new DirectoryCatalog(pluginPath));
+                            catalog.Catalogs.Add(new DirectoryCatalog(pluginPath));
                         }
                     }
 
-                    using (var container = new CompositionContainer(catalogs))
+                    using (var container = new CompositionContainer(catalog))
                     {
                         // Fills the [ImportMany] field _plugins on this instance. Every loop below
                         // relies on it being set here.
@@ -118,20 +118,20 @@ namespace evrorio.servicelib.plugin
         private IEnumerable<TPlugin> GetPluginsFromAll<TPlugin>(bool preferBuiltin)
             where TPlugin : IPlugin
         {
-            var enumerable = new List<TPlugin>();
+            var plugins = new List<TPlugin>();
 
             if (preferBuiltin)
             {
-                enumerable.AddRange(_builtinPlugins.OfType<TPlugin>());
-                enumerable.AddRange(GetPlugins<TPlugin>());
+                plugins.AddRange(_builtinPlugins.OfType<TPlugin>());
+                plugins.AddRange(GetPlugins<TPlugin>());
             }
             else
             {
-                enumerable.AddRange(GetPlugins<TPlugin>());
-                enumerable.AddRange(_builtinPlugins.OfType<TPlugin>());
+                plugins.AddRange(GetPlugins<TPlugin>());
+                plugins.AddRange(_builtinPlugins.OfType<TPlugin>());
             }
 
-            return enumerable.AsEnumerable();
+            return plugins;
         }
 
         IArchiveExtractPlugin IPluginService.FindArchiveExtractPlugin(string? suffix, bool preferBuiltin)

@@ -197,7 +197,7 @@ namespace evrorio.servicelib.plugin.builtin
 
         private void Background()
         {
-            using (var completionEvent = new AutoResetEvent(initialState: false))
+            using (var signal = new AutoResetEvent(initialState: false))
             {
                 while (!_quit)
                 {
@@ -205,10 +205,10 @@ namespace evrorio.servicelib.plugin.builtin
                     // queue is empty, the 100 ms timeout lets the loop recheck _quit.
                     if (_queue!.Count > 0)
                     {
-                        completionEvent.Set();
+                        signal.Set();
                     }
 
-                    if (completionEvent.WaitOne(100))
+                    if (signal.WaitOne(100))
                     {
                         if (_queue.TryDequeue(out var request))
                         {
