@@ -37,7 +37,7 @@ namespace evrorio.tests
             Assert.Equal(new BookmarkNodeViewModel[] { old }, found);
             Assert.Empty(comics.Nodes);
             Assert.Equal(new BookmarkNodeViewModel[] { comics, old }, root.Nodes);
-            Assert.Equal(@"\Bookmarks\Old", BookmarkHelper.MaketLocation(old));
+            Assert.Equal(@"\Bookmarks\Old", BookmarkHelper.MakeLocation(old));
         }
 
         [Fact]

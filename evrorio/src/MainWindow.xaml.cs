@@ -80,8 +80,8 @@ namespace evrorio
             {
                 if (message.Notification == MainWindowViewModel.Notifications.RequestBeginQuitAnimation)
                 {
-                    var quiting = FindResource("ShutdownStoryboard") as Storyboard;
-                    quiting.Completed += (sender, e) =>
+                    var quitting = FindResource("ShutdownStoryboard") as Storyboard;
+                    quitting.Completed += (sender, e) =>
                     {
                         if (ViewModel.QuitCommand.Execution?.IsCompleted == true)
                         {
@@ -92,12 +92,12 @@ namespace evrorio
                         else
                         {
                             // 종료 작업이 마무리되지 않았으면 에니메이션을 되돌린다.
-                            quiting.Seek(this, TimeSpan.Zero, TimeSeekOrigin.BeginTime);
+                            quitting.Seek(this, TimeSpan.Zero, TimeSeekOrigin.BeginTime);
                         }
                     };
                     // The storyboard must be controllable (true) for the Seek in the Completed
                     // handler to rewind it.
-                    quiting.Begin(this, true);
+                    quitting.Begin(this, true);
                 }
             });
 

@@ -71,13 +71,13 @@ namespace evrorio
         public MainWindowViewModel()
         {
             // http://stackoverflow.com/questions/1025977/global-command-binding-hotkey-in-wpf
-            CommandManager.RegisterClassCommandBinding(typeof(MainWindowViewModel), CloseComandBinding);
+            CommandManager.RegisterClassCommandBinding(typeof(MainWindowViewModel), CloseCommandBinding);
 
             // The window binds this collection through AttachedProperties.CommandBindings. That is
             // how Close from the menu or the window reaches CloseCommandHandler.
             CommandBindings = new CommandBindingCollection
             {
-                CloseComandBinding
+                CloseCommandBinding
             };
 
             Commands = new CommandCollection(this);
@@ -124,7 +124,7 @@ namespace evrorio
         /// <summary>
         /// The same instance is used for the class registration and for CommandBindings.
         /// </summary>
-        public CommandBinding CloseComandBinding
+        public CommandBinding CloseCommandBinding
         {
             get
             {

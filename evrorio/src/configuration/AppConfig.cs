@@ -183,7 +183,7 @@ namespace evrorio.configuration
         /// </summary>
         /// <param name="id">ローカライズ文字列 ID</param>
         /// <param name="additionalInfo">補足情報</param>
-        public void ShowInfomationDialog([NotNull]string id, [CanBeNull]string additionalInfo = null)
+        public void ShowInformationDialog([NotNull]string id, [CanBeNull]string additionalInfo = null)
         {
             ShowMessageDialog(id, additionalInfo, MessageBoxImage.Information);
         }

@@ -13,10 +13,10 @@ namespace evrorio.configuration
         /// <summary>
         /// ViewModel
         /// </summary>
-        private AppConigViewModel ViewModel
+        private AppConfigViewModel ViewModel
         {
-            // Null if DataContext is replaced by something other than AppConigViewModel.
-            get { return this.DataContext as AppConigViewModel; }
+            // Null if DataContext is replaced by something other than AppConfigViewModel.
+            get { return this.DataContext as AppConfigViewModel; }
         }
 
         //=====================================================================

@@ -18,12 +18,12 @@ namespace evrorio.workspace
             /// 破棄しようとしている書庫.
             /// </summary>
             [NotNull]
-            public ArchiveViewModel Arvhice { get; }
+            public ArchiveViewModel Archive { get; }
 
             public CanClose([NotNull] ArchiveViewModel archive, [NotNull] Action<bool> callback)
                 : base(nameof(CanClose), callback)
             {
-                Arvhice = archive;
+                Archive = archive;
             }
         }
 

@@ -85,7 +85,7 @@ namespace evrorio.ui.controls
 																										 .AffectsRender | FrameworkPropertyMetadataOptions
 																										 .Journal,
 																									 OffsetX_OnPropertyChanged,
-																									 OffsetX_OnCoeraceValue));
+																									 OffsetX_OnCoerceValue));
 
 			OffsetYPropertyKey = DependencyProperty.RegisterReadOnly("OffsetY",
 																	  typeof(double),
@@ -95,7 +95,7 @@ namespace evrorio.ui.controls
 																										 .AffectsRender | FrameworkPropertyMetadataOptions
 																										 .Journal,
 																									 OffsetY_OnPropertyChanged,
-																									 OffsetY_OnCoeraceValue));
+																									 OffsetY_OnCoerceValue));
 
 			// MinZoom and MaxZoom are percentages, like Zoom. The defaults 1 and 1000 allow
 			// factors from 0.01 to 10.
@@ -105,7 +105,7 @@ namespace evrorio.ui.controls
 														   new FrameworkPropertyMetadata(1.0,
 																						  FrameworkPropertyMetadataOptions
 																							  .AffectsRender | FrameworkPropertyMetadataOptions
-																							  .Journal, null, MinZoom_OnCoeraceValue),
+																							  .Journal, null, MinZoom_OnCoerceValue),
 														   ValidateValueIsPositiveNonZero);
 
 			MaxZoomProperty = DependencyProperty.Register("MaxZoom",
@@ -114,7 +114,7 @@ namespace evrorio.ui.controls
 														   new FrameworkPropertyMetadata(1000.0,
 																						  FrameworkPropertyMetadataOptions
 																							  .AffectsRender | FrameworkPropertyMetadataOptions
-																							  .Journal, null, MaxZoom_OnCoeraceValue),
+																							  .Journal, null, MaxZoom_OnCoerceValue),
 														   ValidateValueIsPositiveNonZero);
 
 			// The default 100 percent is a factor of 1.0, which the constructor uses for the
@@ -126,7 +126,7 @@ namespace evrorio.ui.controls
 																								  FrameworkPropertyMetadataOptions
 																									  .AffectsRender | FrameworkPropertyMetadataOptions
 																									  .Journal, Zoom_OnPropertyChanged,
-																								  Zoom_OnCoeraceValue));
+																								  Zoom_OnCoerceValue));
 
 			// The zoom step as a percentage. 10 adds or subtracts 0.1 from ZoomFactor per
 			// ZoomIn/ZoomOut.
@@ -271,9 +271,9 @@ namespace evrorio.ui.controls
 			((Zoombox)d).OffsetX_OnPropertyChanged();
 		}
 
-		private static object OffsetX_OnCoeraceValue(DependencyObject d, object basevalue)
+		private static object OffsetX_OnCoerceValue(DependencyObject d, object basevalue)
 		{
-			return ((Zoombox)d).OffsetX_OnCoeraceValue((double)basevalue);
+			return ((Zoombox)d).OffsetX_OnCoerceValue((double)basevalue);
 		}
 
 		private void OffsetX_OnPropertyChanged()
@@ -289,7 +289,7 @@ namespace evrorio.ui.controls
 		/// gives 500 visible units, so the offset is clamped to 0..300. When the content fits, max
 		/// is 0.
 		/// </summary>
-		private object OffsetX_OnCoeraceValue(double basevalue)
+		private object OffsetX_OnCoerceValue(double basevalue)
 		{
 			const double min = 0.0;
 			double max = Math.Max(0.0, _extentSize.Width - _constrainedContentViewportWidth);
@@ -311,9 +311,9 @@ namespace evrorio.ui.controls
 			((Zoombox)d).OffsetY_OnPropertyChanged();
 		}
 
-		private static object OffsetY_OnCoeraceValue(DependencyObject d, object basevalue)
+		private static object OffsetY_OnCoerceValue(DependencyObject d, object basevalue)
 		{
-			return ((Zoombox)d).OffsetY_OnCoeraceValue((double)basevalue);
+			return ((Zoombox)d).OffsetY_OnCoerceValue((double)basevalue);
 		}
 
 		private void OffsetY_OnPropertyChanged()
@@ -324,7 +324,7 @@ namespace evrorio.ui.controls
 				ScrollOwner?.InvalidateScrollInfo();
 		}
 
-		private object OffsetY_OnCoeraceValue(double basevalue)
+		private object OffsetY_OnCoerceValue(double basevalue)
 		{
 			const double min = 0.0;
 			double max = Math.Max(0.0, _extentSize.Height - _constrainedContentViewportHeight);
@@ -347,7 +347,7 @@ namespace evrorio.ui.controls
 		/// Keeps MinZoom above zero so ZoomFactor never becomes 0, since that would be a divisor in
 		/// viewport and offset math.
 		/// </summary>
-		private static object MinZoom_OnCoeraceValue(DependencyObject d, object basevalue)
+		private static object MinZoom_OnCoerceValue(DependencyObject d, object basevalue)
 		{
 			return Math.Max((double)basevalue, MIN_ZOOM);
 		}
@@ -364,15 +364,15 @@ namespace evrorio.ui.controls
 			set { SetValue(MaxZoomProperty, value); }
 		}
 
-		private static object MaxZoom_OnCoeraceValue(DependencyObject d, object basevalue)
+		private static object MaxZoom_OnCoerceValue(DependencyObject d, object basevalue)
 		{
-			return ((Zoombox)d).MaxZoom_OnCoeraceValue((double)basevalue);
+			return ((Zoombox)d).MaxZoom_OnCoerceValue((double)basevalue);
 		}
 
 		/// <summary>
 		/// MaxZoom is kept at least one percentage point above MinZoom.
 		/// </summary>
-		private object MaxZoom_OnCoeraceValue(double basevalue)
+		private object MaxZoom_OnCoerceValue(double basevalue)
 		{
 			return Math.Max(basevalue, MinZoom + 1.0);
 		}
@@ -394,9 +394,9 @@ namespace evrorio.ui.controls
 			((Zoombox)d).Zoom_OnPropertyChanged(e);
 		}
 
-		private static object Zoom_OnCoeraceValue(DependencyObject d, object basevalue)
+		private static object Zoom_OnCoerceValue(DependencyObject d, object basevalue)
 		{
-			return ((Zoombox)d).Zoom_OnCoeraceValue((double)basevalue);
+			return ((Zoombox)d).Zoom_OnCoerceValue((double)basevalue);
 		}
 
 		/// <summary>
@@ -429,7 +429,7 @@ namespace evrorio.ui.controls
 		/// <summary>
 		/// Clamps to MinZoom..MaxZoom, which are both percentages like Zoom.
 		/// </summary>
-		private object Zoom_OnCoeraceValue(double basevalue)
+		private object Zoom_OnCoerceValue(double basevalue)
 		{
 			if (basevalue < 0)
 				Debugger.Break();
@@ -611,13 +611,13 @@ namespace evrorio.ui.controls
 			double nfocusoffsety = focusoffsety / factor;
 
 			double nofsx = focus.X - nfocusoffsetx;
-			double nofxy = focus.Y - nfocusoffsety;
+			double nofsy = focus.Y - nfocusoffsety;
 
 			// The offsets are set after ZoomFactor, so their coercion clamps against the
 			// constrained viewport computed for the new zoom.
 			ZoomFactor = factor;
 			OffsetX = nofsx;
-			OffsetY = nofxy;
+			OffsetY = nofsy;
 		}
 
 		private void UpdateViewportSize(Size newViewportSize)

@@ -61,9 +61,9 @@ namespace evrorio.workspace.abstracts
 
         /// <summary>
         ///     ドラッグ&ドロップ操作が可能か否か を取得します。
-        ///     This property is obable by <see cref="ViewModelBase.PropertyChanged" /> event.
+        ///     This property is observable by <see cref="ViewModelBase.PropertyChanged" /> event.
         /// </summary>
-        public bool CanDragAndDrap
+        public bool CanDragAndDrop
         {
             [DebuggerStepThrough]
             get { return !IsDocumentOpening && !IsLayoutLoading && !IsLayoutSaving; }
@@ -73,7 +73,7 @@ namespace evrorio.workspace.abstracts
 
 
 
-        #region [Property: Docuemnt info]
+        #region [Property: Document info]
 
         public string DocumentInfo
         {
@@ -151,7 +151,7 @@ namespace evrorio.workspace.abstracts
             MessengerInstance.Register<ArchiveMessages.CanClose>(this, message =>
             {
                 // An archive may close only when no open document still refers to it.
-                var result = Documents.All(x => x.Archive != message.Arvhice);
+                var result = Documents.All(x => x.Archive != message.Archive);
                 message.Execute(result);
             });
 
@@ -225,7 +225,7 @@ namespace evrorio.workspace.abstracts
 
                     // The layout is already deleted from the store; this only removes document
                     // settings saved under "<Layout>-<name>".
-                    PictureDocumentViewModel.SettngsCleanupHelper
+                    PictureDocumentViewModel.SettingsCleanupHelper
                                             .CleanupFromLayout(layoutId.ToString(), message.LayoutData.Data);
                 });
             SetupFileService();
@@ -240,7 +240,7 @@ namespace evrorio.workspace.abstracts
 
         /// <summary>
         ///     エクスプローラツールウインドウ を取得します。
-        ///     This property is obable by <see cref="ViewModelBase.PropertyChanged" /> event.
+        ///     This property is observable by <see cref="ViewModelBase.PropertyChanged" /> event.
         /// </summary>
         public ExplorerViewModel ExplorerTool
         {
@@ -251,7 +251,7 @@ namespace evrorio.workspace.abstracts
 
         /// <summary>
         ///     アーカイブリストツールウインドウ を取得します。
-        ///     This property is obable by <see cref="ViewModelBase.PropertyChanged" /> event.
+        ///     This property is observable by <see cref="ViewModelBase.PropertyChanged" /> event.
         /// </summary>
         public ArchiveListViewModel ArchiveListTool
         {
@@ -262,7 +262,7 @@ namespace evrorio.workspace.abstracts
 
         /// <summary>
         ///     アイテムリストツールウインドウ を取得します。
-        ///     This property is obable by <see cref="ViewModelBase.PropertyChanged" /> event.
+        ///     This property is observable by <see cref="ViewModelBase.PropertyChanged" /> event.
         /// </summary>
         public ItemListViewModel ItemListTool
         {
@@ -273,7 +273,7 @@ namespace evrorio.workspace.abstracts
 
         /// <summary>
         ///     キャッシュモニタツールウインドウ を取得します。
-        ///     This property is obable by <see cref="ViewModelBase.PropertyChanged" /> event.
+        ///     This property is observable by <see cref="ViewModelBase.PropertyChanged" /> event.
         /// </summary>
         public CacheMonitorViewModel CacheMonitorTool
         {
@@ -284,7 +284,7 @@ namespace evrorio.workspace.abstracts
 
         /// <summary>
         ///     ブックマークツールウインドウ を取得します。
-        ///     This property is obable by <see cref="ViewModelBase.PropertyChanged" /> event.
+        ///     This property is observable by <see cref="ViewModelBase.PropertyChanged" /> event.
         /// </summary>
         public BookmarkViewModel BookmarkTool
         {
@@ -307,7 +307,7 @@ namespace evrorio.workspace.abstracts
 
         /// <summary>
         ///     ドキュメントオープン処理中か否か を取得します。
-        ///     This property is obable by <see cref="ViewModelBase.PropertyChanged" /> event.
+        ///     This property is observable by <see cref="ViewModelBase.PropertyChanged" /> event.
         /// </summary>
         public bool IsDocumentOpening
         {
@@ -316,7 +316,7 @@ namespace evrorio.workspace.abstracts
             private set
             {
                 if (Set(ref _isDocumentOpening, value))
-                    RaisePropertyChanged(nameof(CanDragAndDrap));
+                    RaisePropertyChanged(nameof(CanDragAndDrop));
             }
         }
 
@@ -335,7 +335,7 @@ namespace evrorio.workspace.abstracts
 
         /// <summary>
         ///     アクティブドキュメント を取得します。
-        ///     This property is obable by <see cref="ViewModelBase.PropertyChanged" /> event.
+        ///     This property is observable by <see cref="ViewModelBase.PropertyChanged" /> event.
         /// </summary>
         public DocumentViewModel ActiveDocument
         {
@@ -753,7 +753,7 @@ namespace evrorio.workspace.abstracts
             private set
             {
                 if (Set(ref _isLayoutLoading, value))
-                    RaisePropertyChanged(nameof(CanDragAndDrap));
+                    RaisePropertyChanged(nameof(CanDragAndDrop));
             }
         }
         #endregion
@@ -767,7 +767,7 @@ namespace evrorio.workspace.abstracts
             private set
             {
                 if (Set(ref _isLayoutSaving, value))
-                    RaisePropertyChanged(nameof(CanDragAndDrap));
+                    RaisePropertyChanged(nameof(CanDragAndDrop));
             }
         }
         #endregion
@@ -835,7 +835,7 @@ namespace evrorio.workspace.abstracts
             Action showSuccess = () =>
             {
                 if (option == UIOption.AllDialogs)
-                    AppConfig.Current.ShowInfomationDialog("DialogMessage.SaveSucceeded", name);
+                    AppConfig.Current.ShowInformationDialog("DialogMessage.SaveSucceeded", name);
             };
 
             Action showError = () => { AppConfig.Current.ShowErrorDialog("DialogMessage.SaveFailed", name); };
@@ -942,7 +942,7 @@ namespace evrorio.workspace.abstracts
                 // Settings left under this layout id by the previous save of the same file are
                 // cleared before the new settings are written, so closed documents leave no
                 // entries behind.
-                PictureDocumentViewModel.SettngsCleanupHelper
+                PictureDocumentViewModel.SettingsCleanupHelper
                                         .CleanupFromFile(layoutId.ToString(), layoutFileAbsLocation);
 
                 // Document layout. 
@@ -962,7 +962,7 @@ namespace evrorio.workspace.abstracts
 
                 // Notify Save dialog.
                 if (showDialog)
-                    AppConfig.Current.ShowInfomationDialog("DialogMessage.SaveSucceeded", name);
+                    AppConfig.Current.ShowInformationDialog("DialogMessage.SaveSucceeded", name);
             }
             catch (Exception exception)
             {
@@ -1010,7 +1010,7 @@ namespace evrorio.workspace.abstracts
                 // The dialog is reached only on success; an exception from reading or
                 // deserializing escapes to the caller after the finally clears IsLayoutLoading.
                 LoadLayoutFromBytes(dockingManager, File.ReadAllBytes(layoutFileAbsLocation));
-                AppConfig.Current.ShowInfomationDialog("DialogMessage.LoadCompleted", name);
+                AppConfig.Current.ShowInformationDialog("DialogMessage.LoadCompleted", name);
             }
             finally
             {
@@ -1037,7 +1037,7 @@ namespace evrorio.workspace.abstracts
                 };
 
                 LoadLayoutFromBytes(dockingManager, layoutData.Data);
-                AppConfig.Current.ShowInfomationDialog("DialogMessage.LoadCompleted", layout.Name);
+                AppConfig.Current.ShowInformationDialog("DialogMessage.LoadCompleted", layout.Name);
             }
             finally
             {
@@ -1153,7 +1153,7 @@ namespace evrorio.workspace.abstracts
             var bringResult = await ExplorerBringer2.BringIntoMoveAsync(item, false);
             if (bringResult == null)
             {
-                AppConfig.Current.ShowInfomationDialog("DialogMessage.ItemNotFound", item);
+                AppConfig.Current.ShowInformationDialog("DialogMessage.ItemNotFound", item);
                 return false;
             }
 

@@ -17,12 +17,12 @@ namespace evrorio.workspace.bookmark
 		/// Builds the path from the root down, one backslash per level; for example, item "b" in
 		/// folder "a" under root "r" gives "\r\a\b".
 		/// </summary>
-		public static string MaketLocation([NotNull] BookmarkNodeViewModel origination)
+		public static string MakeLocation([NotNull] BookmarkNodeViewModel origination)
 		{
 			if (origination == null)
 				return string.Empty;
 
-			return MaketLocation(origination.Parent) + "\\" + origination.Name;
+			return MakeLocation(origination.Parent) + "\\" + origination.Name;
 		}
 
 		public static string MakeDefaultFolderName([NotNull] BookmarkFolderViewModel parent)

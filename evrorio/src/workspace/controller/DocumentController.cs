@@ -33,7 +33,7 @@ namespace evrorio.workspace.controller {
 			}
 		}
 
-		private async Task GoToEndItemAsunc() {
+		private async Task GoToEndItemAsync() {
 			if(CanControl) {
 				// With zero items this asks for -1, which goes through the before-start handling
 				// below.
@@ -80,7 +80,7 @@ namespace evrorio.workspace.controller {
 					} else {
 						// With nothing to move to, a message is shown and the current item stays
 						// as it is.
-						AppConfig.Current.ShowInfomationDialog("DialogMessage.CanNotMoveToBack");
+						AppConfig.Current.ShowInformationDialog("DialogMessage.CanNotMoveToBack");
 						return;
 					}
 					break;
@@ -99,7 +99,7 @@ namespace evrorio.workspace.controller {
 						_target.Archive = next.Archive;
 						newIndex = 0;
 					} else {
-						AppConfig.Current.ShowInfomationDialog("DialogMessage.CanNotMoveToNext");
+						AppConfig.Current.ShowInformationDialog("DialogMessage.CanNotMoveToNext");
 						return;
 					}
 					break;
@@ -132,7 +132,7 @@ namespace evrorio.workspace.controller {
 			}
 			public DocumentNavigationCommands([NotNull] DocumentController controller) {
 				HomeItem = AsyncCommand.Create(controller.GoToHomeItemAsync);
-				EndItem = AsyncCommand.Create(controller.GoToEndItemAsunc);
+				EndItem = AsyncCommand.Create(controller.GoToEndItemAsync);
 				PreviousItem = AsyncCommand.Create(controller.GoToPreviousItemAsync);
 				NextItem = AsyncCommand.Create(controller.GoToNextItemAsync);
 			}

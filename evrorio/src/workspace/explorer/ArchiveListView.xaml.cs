@@ -298,14 +298,14 @@ namespace evrorio.workspace.explorer {
         }
 
         void SetupSorting() {
-            Messenger.Default.Register<ArchiveListMessages.SortRequested>(this, RecieveMessage);
+            Messenger.Default.Register<ArchiveListMessages.SortRequested>(this, ReceiveMessage);
         }
 
         void CleanupSorting() {
             Messenger.Default.Unregister<ArchiveListMessages.SortRequested>(this);
         }
 
-        void RecieveMessage(ArchiveListMessages.SortRequested message) {
+        void ReceiveMessage(ArchiveListMessages.SortRequested message) {
             Sort();
         }
 

@@ -204,9 +204,9 @@ namespace evrorio.workspace.explorer
     [Obsolete]
     public sealed class ExplorerBringRequest
     {
-        [NotNull]public static ExplorerBringRequest CreateModeMove([NotNull]string targetItem, bool isBringDisalbed = false, bool isFileArchive = false)
+        [NotNull]public static ExplorerBringRequest CreateModeMove([NotNull]string targetItem, bool isBringDisabled = false, bool isFileArchive = false)
         {
-            return new ExplorerBringRequest(ExplorerBringMode.Move, null, targetItem, isBringDisalbed, isFileArchive);
+            return new ExplorerBringRequest(ExplorerBringMode.Move, null, targetItem, isBringDisabled, isFileArchive);
         }
 
         [NotNull]public static ExplorerBringRequest CreateModeBack([NotNull]ArchiveViewModel archive)

@@ -147,7 +147,7 @@ namespace evrorio.workspace.explorer
             }
             catch (Exception ex)
             {
-                AppConfig.Current.ShowInfomationDialog("DialogMessage.ArchiveDeleteFailed", ex.Message);
+                AppConfig.Current.ShowInformationDialog("DialogMessage.ArchiveDeleteFailed", ex.Message);
                 return false;
             }
 

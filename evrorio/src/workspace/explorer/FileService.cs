@@ -271,9 +271,9 @@ namespace evrorio.workspace.explorer
             var newDrives = DriveInfo.GetDrives().Where(x => x.DriveType != DriveType.NoRootDirectory).ToArray();
             // The comparer matches by Name only, so a fresh DriveInfo for the same root counts as
             // the same drive across polls.
-            var newEnabledDrives = newDrives.Where(x => !_drives.Contains(x, new DriveInfoEqualityCompare()) && x.IsReady).ToArray();
-            var newDisabledDrives = newDrives.Where(x => _drives.Contains(x, new DriveInfoEqualityCompare()) && !x.IsReady).ToArray();
-            var deletedDrives = _drives.Where(x => !newDrives.Contains(x, new DriveInfoEqualityCompare())).ToArray();
+            var newEnabledDrives = newDrives.Where(x => !_drives.Contains(x, new DriveInfoEqualityComparer()) && x.IsReady).ToArray();
+            var newDisabledDrives = newDrives.Where(x => _drives.Contains(x, new DriveInfoEqualityComparer()) && !x.IsReady).ToArray();
+            var deletedDrives = _drives.Where(x => !newDrives.Contains(x, new DriveInfoEqualityComparer())).ToArray();
             // The list is rebuilt only on a change, and then holds only ready drives; a drive that
             // stays not ready is therefore never in it and is picked up as newly enabled once it
             // turns ready.
@@ -290,7 +290,7 @@ namespace evrorio.workspace.explorer
             var removedDrives = new List<DriveInfo>(newDisabledDrives);
             foreach (var deletedDrive in deletedDrives)
             {
-                if (!removedDrives.Contains(deletedDrive, new DriveInfoEqualityCompare()))
+                if (!removedDrives.Contains(deletedDrive, new DriveInfoEqualityComparer()))
                 {
                     removedDrives.Add(deletedDrive);
                 }
@@ -929,7 +929,7 @@ namespace evrorio.workspace.explorer
             return item;
         }
 
-        private sealed class DriveInfoEqualityCompare : IEqualityComparer<DriveInfo>
+        private sealed class DriveInfoEqualityComparer : IEqualityComparer<DriveInfo>
         {
             public bool Equals(DriveInfo x, DriveInfo y)
             {

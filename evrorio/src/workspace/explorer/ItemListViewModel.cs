@@ -60,9 +60,9 @@ namespace evrorio.workspace.explorer
 				this.SortDescription = new SortDescription(settings.SortProperty, settings.SortDirection);
 		}
 
-		private void OpenItemCommand(object paramter)
+		private void OpenItemCommand(object parameter)
 		{
-			var parameterPack = paramter as CommandParameterPack;
+			var parameterPack = parameter as CommandParameterPack;
 			if(parameterPack == null) return;
 
 			// The values are taken in the order the pack was built: archive, item, an int, then a
@@ -102,13 +102,13 @@ namespace evrorio.workspace.explorer
 		/// </summary>
 		private async Task SortItemsAsync(object parameter, CancellationToken token)
 		{
-			var prameterPack = parameter as CommandParameterPack;
-			if(prameterPack == null) return;
+			var parameterPack = parameter as CommandParameterPack;
+			if(parameterPack == null) return;
 
-			var description  = prameterPack.Take<SortDescription?>() ?? this.SortDescription;
+			var description  = parameterPack.Take<SortDescription?>() ?? this.SortDescription;
 			if(description == null) return;
 
-			var force = prameterPack.Take<bool>();
+			var force = parameterPack.Take<bool>();
 
 			// The archive is captured once, so a switch of Archive during the awaits still
 			// finishes the sort on the archive it began with.

@@ -113,14 +113,14 @@ namespace evrorio.workspace.layout {
 			public ICommand Ok { get; private set; }
 
 			public CommandCollection([NotNull] NewLayoutDialogViewModel parent) {
-				Ok = new RelayCommand(parent.Command_Ok_Execute, parent.Coommand_Ok_CanExecute);
+				Ok = new RelayCommand(parent.Command_Ok_Execute, parent.Command_Ok_CanExecute);
 			}
 		}
 
 		void Command_Ok_Execute() {
 			MessengerInstance.Send(new NewLayoutDialogMessages.Submit(this));
 		}
-		bool Coommand_Ok_CanExecute() {
+		bool Command_Ok_CanExecute() {
 			// Ok is enabled only while validation reports no errors.
 			return !HasErrors;
 		}

@@ -478,7 +478,7 @@ namespace evrorio.workspace.viewer
             public string Id { get; set; }
         }
 
-        public static class SettngsCleanupHelper
+        public static class SettingsCleanupHelper
         {
             private static string _Lid;
 

@@ -112,26 +112,26 @@ namespace evrorio.workspace.viewer {
         }
 
         private void RegisterMessages() {
-            Messenger.Default.Register<ConfigurationChangedMessage>(this, OnRecivedMessage);
-            Messenger.Default.Register<NewLayoutDialogMessages.RequestSnapshot>(this, OnRecivedMessage);
-            Messenger.Default.Register<WorkspaceMessages.DocumentClosing>(this, OnRecivedMessage);
-            Messenger.Default.Register<PictureDocumentMessages.GetZoomMode>(this, OnRecivedMessage);
-            Messenger.Default.Register<PictureDocumentMessages.SetZoomMode>(this, OnRecivedMessage);
+            Messenger.Default.Register<ConfigurationChangedMessage>(this, OnReceivedMessage);
+            Messenger.Default.Register<NewLayoutDialogMessages.RequestSnapshot>(this, OnReceivedMessage);
+            Messenger.Default.Register<WorkspaceMessages.DocumentClosing>(this, OnReceivedMessage);
+            Messenger.Default.Register<PictureDocumentMessages.GetZoomMode>(this, OnReceivedMessage);
+            Messenger.Default.Register<PictureDocumentMessages.SetZoomMode>(this, OnReceivedMessage);
         }
 
         private void UnregisterMessages() {
             Messenger.Default.Unregister(this);
         }
 
-        private void OnRecivedMessage(ConfigurationChangedMessage message) {
+        private void OnReceivedMessage(ConfigurationChangedMessage message) {
             OnConfigurationChanged(message.OldPicture);
         }
 
-        private void OnRecivedMessage(NewLayoutDialogMessages.RequestSnapshot message) {
+        private void OnReceivedMessage(NewLayoutDialogMessages.RequestSnapshot message) {
             message.Execute(NavigationSource);
         }
 
-        private void OnRecivedMessage(WorkspaceMessages.DocumentClosing message) {
+        private void OnReceivedMessage(WorkspaceMessages.DocumentClosing message) {
             // Compared as objects, so only the view showing the closing document reacts.
             if ((object)message.Document!=ViewModel)
                 return;
@@ -142,7 +142,7 @@ namespace evrorio.workspace.viewer {
             OptimizeCache(ViewModel.Archive);
         }
 
-        private void OnRecivedMessage(PictureDocumentMessages.GetZoomMode message) {
+        private void OnReceivedMessage(PictureDocumentMessages.GetZoomMode message) {
             // Every open viewer receives these messages; only the one whose view model sent the
             // request answers.
             if (message.Sender != ViewModel)
@@ -150,7 +150,7 @@ namespace evrorio.workspace.viewer {
             message.Execute(Zoombox.ZoomMode);
         }
 
-        private void OnRecivedMessage(PictureDocumentMessages.SetZoomMode message) {
+        private void OnReceivedMessage(PictureDocumentMessages.SetZoomMode message) {
             if (message.Sender != ViewModel)
                 return;
             Zoombox.ZoomFromMode(message.Content);

@@ -171,7 +171,7 @@ namespace evrorio.ui.controls.behaviors
             }
         }
 
-        private void OnReceived_ConfigurationChangedMesssage(ConfigurationChangedMessage message)
+        private void OnReceived_ConfigurationChangedMessage(ConfigurationChangedMessage message)
         {
             // Only a language change triggers a rebinding of Lid.
             if (message.OldSystem.Language != AppConfig.Current.System.Language)
@@ -186,13 +186,13 @@ namespace evrorio.ui.controls.behaviors
         {
             base.OnAttached();
             Reset();
-            Messenger.Default.Register<ConfigurationChangedMessage>(this, OnReceived_ConfigurationChangedMesssage);
+            Messenger.Default.Register<ConfigurationChangedMessage>(this, OnReceived_ConfigurationChangedMessage);
         }
 
         protected override void OnDetaching()
         {
             // Unregisters before clearing, so a late message cannot rebind a detached element.
-            Messenger.Default.Unregister<ConfigurationChangedMessage>(this, OnReceived_ConfigurationChangedMesssage);
+            Messenger.Default.Unregister<ConfigurationChangedMessage>(this, OnReceived_ConfigurationChangedMessage);
             Reset(true);
             base.OnDetaching();
         }

@@ -42,7 +42,7 @@ namespace evrorio.workspace.bookmark.abstracts
 		/// </summary>
 		public bool ContainsTree(BookmarkNodeViewModel node)
 		{
-			return (BookmarkHelper.MaketLocation(node) + "\\").StartsWith(BookmarkHelper.MaketLocation(this) + "\\");
+			return (BookmarkHelper.MakeLocation(node) + "\\").StartsWith(BookmarkHelper.MakeLocation(this) + "\\");
 		}
 		#region base class overrides
 		public override string ToString ()
@@ -170,8 +170,8 @@ namespace evrorio.workspace.bookmark.abstracts
 			{
 				// A target whose location begins with the dragged folder's location and a separator
 				// lies inside that folder, so dropping there would create a loop.
-				var oldPath = BookmarkHelper.MaketLocation(newNode) + "\\";
-				if ((BookmarkHelper.MaketLocation(parentFolder) + "\\").StartsWith(oldPath))
+				var oldPath = BookmarkHelper.MakeLocation(newNode) + "\\";
+				if ((BookmarkHelper.MakeLocation(parentFolder) + "\\").StartsWith(oldPath))
 				{
 					return false;
 				}
@@ -192,7 +192,7 @@ namespace evrorio.workspace.bookmark.abstracts
 			}
 
 			var data = (BookmarkNodeViewModel)info.Data;
-			BookmarkHelper.MaketLocation(data);
+			BookmarkHelper.MakeLocation(data);
 			var parent = data.Parent;
 
 
@@ -211,7 +211,7 @@ namespace evrorio.workspace.bookmark.abstracts
 				}
 			}
 
-			BookmarkHelper.MaketLocation(data);
+			BookmarkHelper.MakeLocation(data);
 		}
 		#endregion
 
@@ -337,7 +337,7 @@ namespace evrorio.workspace.bookmark.abstracts
 		{
 			get
 			{
-				return _isExpaned;
+				return _isExpanded;
 			}
 			set
 			{
@@ -346,10 +346,10 @@ namespace evrorio.workspace.bookmark.abstracts
 				{
 					return;
 				}
-				Set(ref _isExpaned, value);
+				Set(ref _isExpanded, value);
 			}
 		}
-		private bool _isExpaned;
+		private bool _isExpanded;
 
 		public bool IsSelected
 		{

@@ -46,7 +46,7 @@ namespace evrorio.workspace.bookmark.data
         public BookmarkData(BookmarkNodeViewModel node)
         {
             Type = node.Type;
-            Location = BookmarkHelper.MaketLocation(node);
+            Location = BookmarkHelper.MakeLocation(node);
             TagText = node.TagText;
             IsExpanded = node.IsExpanded;
 

@@ -121,7 +121,7 @@ namespace evrorio.workspace.bookmark.data
 
             // Registering the root here lets top-level nodes find their parent, since their parent
             // location equals the root's location.
-            lookup[BookmarkHelper.MaketLocation(root)] = root;
+            lookup[BookmarkHelper.MakeLocation(root)] = root;
             dic[root] = new BookmarkData(root);
 
             foreach (var data in datas)

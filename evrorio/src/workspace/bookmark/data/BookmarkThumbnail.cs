@@ -39,9 +39,9 @@ namespace evrorio.workspace.bookmark.data
         /// <summary>
         /// Encodes the bitmap as PNG bytes so it can be stored in the protobuf blob.
         /// </summary>
-        public BookmarkThumbnail(BitmapSource thmbnail)
+        public BookmarkThumbnail(BitmapSource thumbnail)
         {
-            var frame = BitmapFrame.Create(thmbnail);
+            var frame = BitmapFrame.Create(thumbnail);
             frame.Freeze();
             var encoder = new PngBitmapEncoder();
             encoder.Frames.Add(frame);

@@ -118,9 +118,9 @@ namespace evrorio.workspace.bookmark.views
                 var columnCollection = new List<BookmarkColumnInfo>();
 
                 foreach (var column in view.Columns) {
-                    var columInfo = new BookmarkColumnInfo {PropertyName = ResolvePropertyName(column), Width = column.Width};
+                    var columnInfo = new BookmarkColumnInfo {PropertyName = ResolvePropertyName(column), Width = column.Width};
 
-                    columnCollection.Add(columInfo);
+                    columnCollection.Add(columnInfo);
                 }
 
                 result.Columns = columnCollection.ToArray();

@@ -36,10 +36,10 @@ namespace evrorio.workspace.dock.abstracts {
 		}
 
 		private void RegisterMessages() {
-			MessengerInstance.Register<ConfigurationChangedMessage>(this, OnRecieved_ConfigurationChangedMessage);
+			MessengerInstance.Register<ConfigurationChangedMessage>(this, OnReceived_ConfigurationChangedMessage);
 		}
 
-		private void OnRecieved_ConfigurationChangedMessage([NotNull] ConfigurationChangedMessage message) {
+		private void OnReceived_ConfigurationChangedMessage([NotNull] ConfigurationChangedMessage message) {
 			// Only a language change re-reads the name. Other configuration changes leave it
 			// alone.
 			if(message.OldSystem.Language != AppConfig.Current.System.Language) {
@@ -57,7 +57,7 @@ namespace evrorio.workspace.dock.abstracts {
 
 		public override void Cleanup() {
 			// Unregister so the messenger stops calling back into a pane that has been cleaned up.
-			MessengerInstance.Unregister<ConfigurationChangedMessage>(this, OnRecieved_ConfigurationChangedMessage);
+			MessengerInstance.Unregister<ConfigurationChangedMessage>(this, OnReceived_ConfigurationChangedMessage);
 			base.Cleanup();
 		}
 	}

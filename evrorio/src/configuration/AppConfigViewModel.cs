@@ -12,7 +12,7 @@ namespace evrorio.configuration
     /// Backs the settings dialog. Edits stay in the two child view models until Apply copies them
     /// into the AppConfig that was Current when this was built.
     /// </summary>
-    public sealed class AppConigViewModel : GalaSoft.MvvmLight.ViewModelBase
+    public sealed class AppConfigViewModel : GalaSoft.MvvmLight.ViewModelBase
     {
         //=====================================================================
         // フィールド
@@ -92,7 +92,7 @@ namespace evrorio.configuration
         // コンストラクタ
         //=====================================================================
 
-        public AppConigViewModel()
+        public AppConfigViewModel()
         {
             // Captured once. If AppConfig.Current is replaced later, Apply still writes to this
             // instance.
@@ -121,13 +121,13 @@ namespace evrorio.configuration
         {
             // This view model also receives the message it sends from OnApply. That is how its own
             // tab captions follow a language change.
-            MessengerInstance.Register<ConfigurationChangedMessage>(this, OnRecieved_ConfigurationChangedMessage);
+            MessengerInstance.Register<ConfigurationChangedMessage>(this, OnReceived_ConfigurationChangedMessage);
         }
 
         /// <summary>
         /// ConfigurationChangedMessage を受信した場合
         /// </summary>
-        private void OnRecieved_ConfigurationChangedMessage([NotNull]ConfigurationChangedMessage message)
+        private void OnReceived_ConfigurationChangedMessage([NotNull]ConfigurationChangedMessage message)
         {
             // Captions are reloaded only when Language changed; other edits leave them as they
             // are.
@@ -147,7 +147,7 @@ namespace evrorio.configuration
         /// </summary>
         public override void Cleanup()
         {
-            MessengerInstance.Unregister<ConfigurationChangedMessage>(this, OnRecieved_ConfigurationChangedMessage);
+            MessengerInstance.Unregister<ConfigurationChangedMessage>(this, OnReceived_ConfigurationChangedMessage);
             base.Cleanup();
         }
 
