@@ -24,7 +24,6 @@ using evrorio.servicelib.datastore;
 using evrorio.servicelib.logging;
 using evrorio.servicelib.plugin;
 using evrorio.servicelib.caching;
-using evrorio.servicelib.caching.abstracts;
 using evrorio.workspace.viewer.picture;
 using evrorio.workspace.explorer;
 
@@ -294,35 +293,34 @@ namespace evrorio
             await ServiceInitialize();
 
             // 設定情報の読み込み.
-            var appConfig = await AppConfig.LoadAsync();
-            AppConfig.Current = appConfig;
+            AppConfig.Current = await AppConfig.LoadAsync();
 
             // キャッシュサイズ設定.
-            ((CacheServiceBase<byte[]>)ServiceManager.GetInstance<MemoryCacheService>())?.SetCapacity(_memoryCache);
+            ServiceManager.GetInstance<MemoryCacheService>()?.SetCapacity(_memoryCache);
             ServiceManager.GetInstance<ICacheService<System.Windows.Media.Imaging.BitmapSource>>()?.SetCapacity(_bitmapCache);
 
             // レイアウト処理.
-            var root = ServiceManager.GetInstance<IDataStoreService>()?.Load<MainWindow>(MainWindow.Signature);
+            var mainWindow = ServiceManager.GetInstance<IDataStoreService>()?.Load<MainWindow>(MainWindow.Signature);
             // A window is created fresh when no data store is registered or nothing was saved
             // under the signature.
-            if (root == null)
+            if (mainWindow == null)
             {
-                root = new MainWindow();
+                mainWindow = new MainWindow();
             }
             var vm = new MainWindowViewModel();
-            root.DataContext = vm;
-            root.Title = vm.Title;
-            root.Loaded += (sender, args) =>
+            mainWindow.DataContext = vm;
+            mainWindow.Title = vm.Title;
+            mainWindow.Loaded += (sender, args) =>
             {
                 // 前回終了時の状態を復元
-                if (root.DataContext != null && (_isLayoutRestore || AppConfig.Current.System.IsRestoreLastLayoutAutomatically))
+                if (mainWindow.DataContext != null && (_isLayoutRestore || AppConfig.Current.System.IsRestoreLastLayoutAutomatically))
                 {
                     vm.LoadAutoLayout();
                 }
             };
             // メインウィンドウが閉じられたら終了させる
             Application.Current.ShutdownMode = ShutdownMode.OnMainWindowClose;
-            Application.Current.MainWindow = root;
+            Application.Current.MainWindow = mainWindow;
             Application.Current.MainWindow.Show();
         }
 
@@ -341,7 +339,7 @@ namespace evrorio
 
                 ServiceManager.GetInstance<FileService>()?.Shutdown(e.ApplicationExitCode);
                 ServiceManager.GetInstance<SatoriPictureService>()?.Shutdown(e.ApplicationExitCode);
-                ((CacheServiceBase<byte[]>)ServiceManager.GetInstance<MemoryCacheService>())?.Shutdown(e.ApplicationExitCode);
+                ServiceManager.GetInstance<MemoryCacheService>()?.Shutdown(e.ApplicationExitCode);
                 ServiceManager.GetInstance<ICacheService<System.Windows.Media.Imaging.BitmapSource>>()?.Shutdown(e.ApplicationExitCode);
                 ServiceManager.GetInstance<IDataStoreService>()?.Shutdown(e.ApplicationExitCode);
                 ServiceManager.GetInstance<IPluginService>()?.Shutdown(e.ApplicationExitCode);

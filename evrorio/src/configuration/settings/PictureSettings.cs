@@ -244,7 +244,7 @@ namespace evrorio.configuration.settings
         }
 
         /// <summary>
-        /// 指定したメモリレルムを使用して、<see cref="PictureSettings" /> クラスのインスタンスが保持する状態を初期化します。
+        /// 指定したメメントを使用して、<see cref="PictureSettings" /> クラスのインスタンスが保持する状態を初期化します。
         /// </summary>
         /// <param name="memento">状態を表すインスタンス</param>
 		public PictureSettings([NotNull]PictureSettingsMemento memento)

@@ -71,7 +71,7 @@ namespace evrorio.configuration.settings
                     PictureSettingsHelper.UpdateBackgroundTileSize(this.Resources, this.ViewModel.BackgroundTileSize);
                     PictureSettingsHelper.UpdateBackgroundTileShallowColor(this.Resources, this.ViewModel.BackgroundTileShallowColor);
                     PictureSettingsHelper.UpdateBackgroundTileDeepColor(this.Resources, this.ViewModel.BackgroundTileDeepColor);
-                    ((INotifyPropertyChanged)this.ViewModel).PropertyChanged += new PropertyChangedEventHandler(this.OnViewModelPropertyChanged);
+                    this.ViewModel.PropertyChanged += new PropertyChangedEventHandler(this.OnViewModelPropertyChanged);
                 }
             }
             base.OnPropertyChanged(e);

@@ -60,7 +60,7 @@ namespace evrorio.ui.controls {
       DependencyProperty.Register( "ShadowBrush", typeof( SolidColorBrush ),
         typeof( VisualNavigation ),
         new FrameworkPropertyMetadata(
-          new SolidColorBrush( Color.FromArgb( ( byte )255 / 2, 255, 255, 255 ) ),
+          new SolidColorBrush( Color.FromArgb( 255 / 2, 255, 255, 255 ) ),
           FrameworkPropertyMetadataOptions.AffectsRender ) );
 
     public SolidColorBrush ShadowBrush {
@@ -121,8 +121,8 @@ namespace evrorio.ui.controls {
         return;
       double normalVisualActualWidth;
       double normalVisualActualHeight;
-      double mágicX = 0;
-      double mágicY = 0;
+      double marginX = 0;
+      double marginY = 0;
       // The preview keeps the content's aspect ratio inside PART_Target: the longer extent fills
       // the target and the shorter one is scaled and centred. For an extent of 2000x1000 in a
       // 200x200 target, the preview is 200x100 with a 50 vertical margin.
@@ -131,21 +131,21 @@ namespace evrorio.ui.controls {
         var ratioY = ( SourceScrollOwner.ExtentHeight / SourceScrollOwner.ExtentWidth );
         normalVisualActualWidth = PART_Target.ActualWidth;
         normalVisualActualHeight = PART_Target.ActualHeight * ratioY;
-        mágicY = ( PART_Target.ActualHeight - normalVisualActualHeight ) * 0.5;
+        marginY = ( PART_Target.ActualHeight - normalVisualActualHeight ) * 0.5;
       }
       else
       {
         var ratioX = ( SourceScrollOwner.ExtentWidth / SourceScrollOwner.ExtentHeight );
         normalVisualActualWidth = PART_Target.ActualWidth * ratioX;
         normalVisualActualHeight = PART_Target.ActualHeight;
-        mágicX = ( PART_Target.ActualWidth - normalVisualActualWidth ) * 0.5;
+        marginX = ( PART_Target.ActualWidth - normalVisualActualWidth ) * 0.5;
       }
       // Pixels of preview per unit of scrolled content; in the example above it is 0.1, so an
       // offset of 500 puts the viewport 50 pixels in.
       var actualWidthRatio = normalVisualActualWidth / e.ExtentWidth;
       var actualHeightRatio = normalVisualActualHeight / e.ExtentHeight;
-      var viewportActualLeft = mágicX + ( e.HorizontalOffset * actualWidthRatio );
-      var viewportActualTop = mágicY + ( e.VerticalOffset * actualHeightRatio );
+      var viewportActualLeft = marginX + ( e.HorizontalOffset * actualWidthRatio );
+      var viewportActualTop = marginY + ( e.VerticalOffset * actualHeightRatio );
       // A zero extent makes the ratio infinite or NaN; the position then falls back to 0.
       if ( double.IsInfinity( viewportActualLeft ) || double.IsNaN( viewportActualLeft ) )
         viewportActualLeft = 0;
@@ -164,7 +164,7 @@ namespace evrorio.ui.controls {
       // Geometry1 is the whole preview and Geometry2 the visible part; the template's combine mode
       // decides how the two shapes are joined.
       PART_CombinedGeometry.Geometry1 = new RectangleGeometry(
-        new Rect( mágicX, mágicY, normalVisualActualWidth, normalVisualActualHeight ) );
+        new Rect( marginX, marginY, normalVisualActualWidth, normalVisualActualHeight ) );
       PART_CombinedGeometry.Geometry2 = new RectangleGeometry(
         new Rect( viewportActualLeft, viewportActualTop, viewportActualWidth, viewportActualHeight ) );
     }

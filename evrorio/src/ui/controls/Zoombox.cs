@@ -610,14 +610,14 @@ namespace evrorio.ui.controls
 			double nfocusoffsetx = focusoffsetx / factor;
 			double nfocusoffsety = focusoffsety / factor;
 
-			double nofsx = focus.X - nfocusoffsetx;
-			double nofsy = focus.Y - nfocusoffsety;
+			double noffsetx = focus.X - nfocusoffsetx;
+			double noffsety = focus.Y - nfocusoffsety;
 
 			// The offsets are set after ZoomFactor, so their coercion clamps against the
 			// constrained viewport computed for the new zoom.
 			ZoomFactor = factor;
-			OffsetX = nofsx;
-			OffsetY = nofsy;
+			OffsetX = noffsetx;
+			OffsetY = noffsety;
 		}
 
 		private void UpdateViewportSize(Size newViewportSize)

@@ -257,8 +257,7 @@ namespace evrorio.workspace.abstracts {
             try {
                 byte[] data = await ArchiveHelper.LoadItemDataAsync(item, token);
 
-                object ret = await DecodeContent(item, data);
-                return ret;
+                return await DecodeContent(item, data);
             } catch (TaskCanceledException) {
                 // Cancellation returns null and does not raise LoadFailed; other failures are
                 // reported and then rethrown.

@@ -1547,9 +1547,6 @@ namespace evrorio.workspace.abstracts
             // アーカイブ名の変更をドキュメントに反映する
             foreach (DocumentViewModel document in Documents.Where(x => x.Archive == e.Archive))
                 document.UpdateName();
-
-            ArchiveViewModel selector = ExplorerTool.SelectedArchive;
-            ArchiveViewModel archive = e.Archive;
         }
 
         private void FileService_OnItemCreated(object sender, FileService.ItemCreatedEventArgs e)

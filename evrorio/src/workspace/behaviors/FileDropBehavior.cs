@@ -80,7 +80,7 @@ namespace evrorio.workspace.behaviors {
 			return checkDataTypeResult;
 		}
 		private void UpdateAdorner(bool isEnabled) {
-			var target = (UIElement)AssociatedObject;
+			var target = AssociatedObject;
 			if(isEnabled) {
 				_adorner = new DropRegionAdorner(target);
 				AdornerLayer.GetAdornerLayer(target).Add(_adorner);

@@ -46,7 +46,7 @@ namespace evrorio.workspace.explorer
                 // Pushing from the item up through Parent makes Pop yield the root first, then
                 // each level down to the item.
                 var path = new Stack<ArchiveViewModel>();
-                var current = item as ArchiveViewModel;
+                var current = item;
                 while (current != null)
                 {
                     path.Push(current);
@@ -172,7 +172,6 @@ namespace evrorio.workspace.explorer
             {
                 return;
             }
-            var selected = ArchiveView.SelectedItem;
             var retried = false;
             while (true)
             {

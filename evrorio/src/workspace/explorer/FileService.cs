@@ -507,8 +507,8 @@ namespace evrorio.workspace.explorer
             // Wait for the parent's children to load, so the duplicate check below sees every
             // entry and a file enumerated during the load is not added a second time.
             await parent.Children.TaskCompletion;
-            var searchResult2 = await ExplorerSearcher.SearchAsync(e.FullPath, parent);
-            if (searchResult2 != null)
+            var existing = await ExplorerSearcher.SearchAsync(e.FullPath, parent);
+            if (existing != null)
             {
                 /* already exist */
                 return false;
@@ -863,12 +863,12 @@ namespace evrorio.workspace.explorer
             case ItemType.File:
                 if (itemType == ItemType.Archive) /* 压缩包文件 */
                 {
-                    var fileInfo2 = Microsoft.VisualBasic.FileIO.FileSystem.GetFileInfo(location);
+                    var archiveFileInfo = Microsoft.VisualBasic.FileIO.FileSystem.GetFileInfo(location);
                     // true marks a node backed by an archive file; its size is set from the file
                     // length.
-                    var model = new Archive(fileInfo2.Name, fileInfo2.CreationTime, fileInfo2.LastWriteTime, parent.Model, true)
+                    var model = new Archive(archiveFileInfo.Name, archiveFileInfo.CreationTime, archiveFileInfo.LastWriteTime, parent.Model, true)
                     {
-                        Size = fileInfo2.Length,
+                        Size = archiveFileInfo.Length,
                     };
                     archive = new ArchiveViewModel(ArchiveType.File, model) { Parent = parent };
                 }

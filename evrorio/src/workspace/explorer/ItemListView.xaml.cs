@@ -25,10 +25,8 @@ namespace evrorio.workspace.explorer {
     using evrorio.pluginlib;
     using evrorio.workspace.commands;
 
-    using Fx = System;
-
     public partial class ItemListView : UserControl {
-        public static readonly Fx.Guid Token = Fx.Guid.NewGuid();
+        public static readonly Guid Token = Guid.NewGuid();
 
         [DataStore("config", "controls_layouts")]
         private sealed class Layout : IBlob {
@@ -120,7 +118,7 @@ namespace evrorio.workspace.explorer {
                     return (string)header.Tag;
                 }
             }
-            var result = (String)column.GetDisplayMemberBindingPathString();
+            var result = column.GetDisplayMemberBindingPathString();
             if(result == null) {
                 result = column.Header as string;
             }

@@ -728,10 +728,8 @@ namespace evrorio.workspace.viewer
             // 声明元数据
             PictureDecodeMetadata metadata = null;
             // 找到图片缓存
-            var pictureCache = cacheService?.Find(item.Model.MakeLocation(), out metadata);
+            var decodedPicture = cacheService?.Find(item.Model.MakeLocation(), out metadata);
 
-            // 声明解码后的图片
-            var decodedPicture = pictureCache;
             // On a cache hit, Find has already filled metadata through out, so decoding is
             // skipped.
             if (decodedPicture == null)

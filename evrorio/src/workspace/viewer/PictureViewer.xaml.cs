@@ -88,12 +88,12 @@ namespace evrorio.workspace.viewer {
                 return;
 
             var paths = archive.Items.Select(x => x.Model.MakeLocation()).ToArray();
-            var imageData = ServiceManager.GetInstance<MemoryCacheService>();
-            if (imageData != null)
-                imageData.Release(paths);
-            var imageSource = ServiceManager.GetInstance<ICacheService<BitmapSource>>();
-            if (imageSource != null)
-                imageSource.Release(paths);
+            var memoryCache = ServiceManager.GetInstance<MemoryCacheService>();
+            if (memoryCache != null)
+                memoryCache.Release(paths);
+            var bitmapCache = ServiceManager.GetInstance<ICacheService<BitmapSource>>();
+            if (bitmapCache != null)
+                bitmapCache.Release(paths);
             ClearThumbnails(archive);
         }
 
@@ -440,13 +440,13 @@ namespace evrorio.workspace.viewer {
 
         private void ThumbnailBox_Item_OnMouseDoubleClick(object sender, MouseButtonEventArgs e) {
             var content = (e.Source as ListBoxItem)?.Content;
-            var archive = content as ArchiveItemViewModel;
-            if (archive == null)
+            var item = content as ArchiveItemViewModel;
+            if (item == null)
                 return;
 
             // IndexOf returns -1 when the item is not in the strip; the event is still marked
             // handled.
-            var index = ThumbnailBox.Items.IndexOf(archive);
+            var index = ThumbnailBox.Items.IndexOf(item);
             if (index != -1) {
                 ViewModel.CurrentItemIndex = index;
                 ViewModel.Load();

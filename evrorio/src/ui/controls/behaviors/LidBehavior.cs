@@ -148,8 +148,8 @@ namespace evrorio.ui.controls.behaviors
             {
                 if (value is String)
                 {
-                    var possibleUiString = (String) value;
-	                var uiString = AppConfig.Current.FindUiString(possibleUiString);
+                    var lid = (String) value;
+	                var uiString = AppConfig.Current.FindUiString(lid);
 
                     if (uiString != null && parameter is String)
                     {

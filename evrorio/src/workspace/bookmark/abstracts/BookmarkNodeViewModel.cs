@@ -192,7 +192,6 @@ namespace evrorio.workspace.bookmark.abstracts
 			}
 
 			var data = (BookmarkNodeViewModel)info.Data;
-			BookmarkHelper.MakeLocation(data);
 			var parent = data.Parent;
 
 
@@ -210,8 +209,6 @@ namespace evrorio.workspace.bookmark.abstracts
 					return;
 				}
 			}
-
-			BookmarkHelper.MakeLocation(data);
 		}
 		#endregion
 
