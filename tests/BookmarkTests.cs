@@ -20,7 +20,7 @@ namespace evrorio.tests
     /// </summary>
     public sealed class BookmarkTests
     {
-        // Job 21: folders are made, tagged, found by a tag search and moved to another folder.
+        // Folders are made, tagged, found by a tag search and moved to another folder.
         [Fact]
         public async Task FoldersAreTaggedFoundAndMovedInTheTree()
         {

@@ -85,7 +85,7 @@ namespace evrorio.tests
 
         private string Preloaded(ArchiveItemViewModel item) => "Preload " + item.Model.MakeLocation();
 
-        // Job 12: the next item is preloaded, and the document's load then finds it in the cache.
+        // The next item is preloaded, and the document's load then finds it in the cache.
         [Fact]
         public async Task PreloadedData_IsWhatTheDocumentLoadsNext()
         {

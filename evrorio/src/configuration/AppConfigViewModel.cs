@@ -213,11 +213,11 @@ namespace evrorio.configuration
             /// </summary>
             public void UpdateLid()
             {
-                var lid = AppConfig.Current.FindUiString(this.TitleLid);
+                var uiString = AppConfig.Current.FindUiString(this.TitleLid);
                 // A missing string keeps the previous Caption instead of clearing it.
-                if (lid != null)
+                if (uiString != null)
                 {
-                    this.Caption = lid.Text;
+                    this.Caption = uiString.Text;
                     RaisePropertyChanged(nameof(Caption));
                 }
             }

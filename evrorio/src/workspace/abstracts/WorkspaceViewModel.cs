@@ -372,7 +372,7 @@ namespace evrorio.workspace.abstracts
                 else if (ActiveDocument != null && ActiveDocument == value && ActiveDocument.IsControlling)
                 {
                     // NOTE: 複数のドキュメントファイルを開く場合、複数回の通知を抑制するため、
-                    // アイテムリスト通知は、アーカイブが発行する WeakReferenceMessenger を受け取る形とする。
+                    // アイテムリスト通知は、アーカイブが発行する Messenger のメッセージを受け取る形とする。
 
                     // アクティブドキュメントとして参照された場合, ドキュメントに対応付けされているアーカイブを
                     // エクスプローラ上で選択状態にする。

@@ -499,17 +499,17 @@ namespace evrorio.workspace.explorer {
                 var position = 0;
                 for (var index = 0; index < settings.ColumnNames.Length; index++) {
                     var columnName = settings.ColumnNames[index];
-                    var columnWidthIndex = -1;
+                    var foundIndex = -1;
                     for (var i = 0; i < grid.Columns.Count; i++) {
                         if (ResolvePropertyName(grid.Columns[i]) != columnName)
                             continue;
                         grid.Columns[i].Width = settings.ColumnHeaderWidths[index];
-                        columnWidthIndex = i;
+                        foundIndex = i;
                         break;
                     }
-                    if (columnWidthIndex != -1 && position != columnWidthIndex)
-                        grid.Columns.Move(columnWidthIndex, position);
-                    if (columnWidthIndex != -1)
+                    if (foundIndex != -1 && position != foundIndex)
+                        grid.Columns.Move(foundIndex, position);
+                    if (foundIndex != -1)
                         position++;
                 }
             }

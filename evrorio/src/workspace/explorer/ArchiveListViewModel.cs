@@ -95,7 +95,7 @@ namespace evrorio.workspace.explorer
         public CommandCollection Commands { get; }
 
         /// <summary>
-        /// The parameter is a CommandParameterPack with the archive then the open-multiple flag,
+        /// The parameter is a CommandParameterPack with the archive then the open-in-controlling-document flag,
         /// read back with Take in that order; any other parameter type is ignored.
         /// </summary>
         private async Task OpenArchiveAsync(object parameter, CancellationToken token)
@@ -104,9 +104,9 @@ namespace evrorio.workspace.explorer
             if (pack == null)
                 return;
             var archive = pack.Take<ArchiveViewModel>();
-            var multiple = pack.Take<bool>();
+            var openInControllingDocument = pack.Take<bool>();
 
-            await _workspace.OpenDocumentFromArchiveAsync(archive, multiple, true);
+            await _workspace.OpenDocumentFromArchiveAsync(archive, openInControllingDocument, true);
         }
 
         #endregion

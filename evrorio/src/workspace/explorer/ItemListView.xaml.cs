@@ -232,17 +232,17 @@ namespace evrorio.workspace.explorer {
                     // with no matching column are skipped and take no position.
                     var position = 0;
                     for(var i = 0; i < layout.ColumnNames.Length; i++) {
-                        var to = -1;
-                        for(var from = 0; from < view.Columns.Count; from++) {
-                            if(this.ResolvePropertyName(view.Columns[from]) == layout.ColumnNames[i]) {
-                                view.Columns[from].Width = layout.ColumnHeaderWidths[i];
-                                to = from;
+                        var foundIndex = -1;
+                        for(var j = 0; j < view.Columns.Count; j++) {
+                            if(this.ResolvePropertyName(view.Columns[j]) == layout.ColumnNames[i]) {
+                                view.Columns[j].Width = layout.ColumnHeaderWidths[i];
+                                foundIndex = j;
                                 break;
                             }
                         }
-                        if(to != -1) {
-                            if(position != to) {
-                                view.Columns.Move(to, position);
+                        if(foundIndex != -1) {
+                            if(position != foundIndex) {
+                                view.Columns.Move(foundIndex, position);
                             }
                             position++;
                         }

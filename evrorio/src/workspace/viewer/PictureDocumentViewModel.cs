@@ -171,11 +171,11 @@ namespace evrorio.workspace.viewer
         {
             int horizontalPixels = 0;
             int verticalPixels = 0;
-            long horizontalSize = 0;
+            long totalSize = 0;
 
             var horizontalDecodedPixels = 0;
             var verticalDecodedPixels = 0;
-            var horizontalDecodedSize = 0L;
+            var totalDecodedSize = 0L;
 
             // Pictures that have not finished decoding have null Metadata and are left out. The
             // totals therefore grow as each decode completes.
@@ -196,11 +196,11 @@ namespace evrorio.workspace.viewer
                         horizontalPixels += metadata.OriginalInfo.PixelWidht;
                         verticalPixels = Math.Max(verticalPixels, metadata.OriginalInfo.PixelHeight);
                         // File sizes add in every orientation.
-                        horizontalSize += metadata.OriginalInfo.Size;
+                        totalSize += metadata.OriginalInfo.Size;
 
                         horizontalDecodedPixels += metadata.DecodedInfo.PixelWidht;
                         verticalDecodedPixels = Math.Max(verticalDecodedPixels, metadata.DecodedInfo.PixelHeight);
-                        horizontalDecodedSize += metadata.DecodedInfo.Size;
+                        totalDecodedSize += metadata.DecodedInfo.Size;
                     }
                     break;
                 // Stacked: the width is the widest and heights add. For example, 800x1200 over
@@ -211,11 +211,11 @@ namespace evrorio.workspace.viewer
                     {
                         horizontalPixels = Math.Max(horizontalPixels, metadata.OriginalInfo.PixelWidht);
                         verticalPixels += metadata.OriginalInfo.PixelHeight;
-                        horizontalSize += metadata.OriginalInfo.Size;
+                        totalSize += metadata.OriginalInfo.Size;
 
                         horizontalDecodedPixels = Math.Max(horizontalDecodedPixels, metadata.DecodedInfo.PixelWidht);
                         verticalDecodedPixels += metadata.DecodedInfo.PixelHeight;
-                        horizontalDecodedSize += metadata.DecodedInfo.Size;
+                        totalDecodedSize += metadata.DecodedInfo.Size;
                     }
                     break;
             }
@@ -251,15 +251,15 @@ namespace evrorio.workspace.viewer
                         verticalDecodedPixels,
                         horizontalPixels,
                         verticalPixels,
-                        horizontalDecodedSize.FormatSize(),
-                        horizontalSize.FormatSize()));
+                        totalDecodedSize.FormatSize(),
+                        totalSize.FormatSize()));
                 }
                 else
                 {
                     builder.Append(string.Format("[{0} x {1}] / [{2}]",
                         horizontalDecodedPixels,
                         verticalDecodedPixels,
-                        horizontalDecodedSize.FormatSize()));
+                        totalDecodedSize.FormatSize()));
                 }
             }
             else if (metadatas.Length == 1)
@@ -268,14 +268,14 @@ namespace evrorio.workspace.viewer
                 PictureDecodeMetadata metadata = metadatas[0];
 
                 // 获取解码后图片的像素格式
-                var horizontalDecodedPixel = metadata.DecodedInfo.Format;
+                var decodedFormat = metadata.DecodedInfo.Format;
                 // 获取解码后图片的水平方向的DPI
                 var horizontalDecodedDpi = metadata.DecodedInfo.DpiX;
                 // 获取解码后DPI y
                 var verticalDecodedDpi = metadata.DecodedInfo.DpiY;
 
                 // 获取原始图片的像素格式
-                var horizontalPixel = metadata.OriginalInfo.Format;
+                var originalFormat = metadata.OriginalInfo.Format;
                 // 获取原始图片的水平方向的DPI
                 var horizontalDpi = metadata.OriginalInfo.DpiX;
                 // 获取原始图片的垂直方向的DPI
@@ -286,7 +286,7 @@ namespace evrorio.workspace.viewer
                 {
                     // 解码后图片信息
                     builder.Append(string.Format("[{0} x {1} x {2}({3}BPP) DPI({4:0.##},{5:0.##})]", horizontalDecodedPixels, verticalDecodedPixels,
-                        horizontalDecodedPixel, horizontalDecodedPixel.BitsPerPixel, horizontalDecodedDpi, verticalDecodedDpi));
+                        decodedFormat, decodedFormat.BitsPerPixel, horizontalDecodedDpi, verticalDecodedDpi));
                     // The decoded values come first and the original values follow after "<-".
                     builder.Append(" <- ");
 
@@ -294,28 +294,28 @@ namespace evrorio.workspace.viewer
                     builder.Append(string.Format("[{0} x {1} x {2}({3}BPP) DPI({4:0.##},{5:0.##})]",
                         horizontalPixels,
                         verticalPixels,
-                        horizontalPixel,
-                        horizontalPixel.BitsPerPixel,
+                        originalFormat,
+                        originalFormat.BitsPerPixel,
                         horizontalDpi,
                         verticalDpi));
 
                     builder.Append(" / ");
                     builder.Append(string.Format("[{0} <- {1}]",
-                        horizontalDecodedSize.FormatSize(),
-                        horizontalSize.FormatSize()));
+                        totalDecodedSize.FormatSize(),
+                        totalSize.FormatSize()));
                 }
                 else
                 {
                     builder.Append(string.Format("[{0} x {1} x {2}({3}BPP) DPI({4:0.##},{5:0.##})]",
                         horizontalDecodedPixels,
                         verticalDecodedPixels,
-                        horizontalDecodedPixel,
-                        horizontalDecodedPixel.BitsPerPixel,
+                        decodedFormat,
+                        decodedFormat.BitsPerPixel,
                         horizontalDecodedDpi,
                         verticalDecodedDpi));
 
                     builder.Append(" / ");
-                    builder.Append(string.Format("[{0}]", horizontalDecodedSize.FormatSize()));
+                    builder.Append(string.Format("[{0}]", totalDecodedSize.FormatSize()));
                 }
             }
 
